@@ -1,0 +1,76 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
+using ZennemexNetShared.Services;
+using System.ComponentModel.DataAnnotations;
+using System.Reflection;
+
+namespace CalbeNex.ControlsLite;
+
+public partial class ZennemexCheckBoxLite : InputBase<bool>
+{
+    [Parameter]
+    public string? Id { get; set; }
+
+    [Parameter]
+    public bool HidePreSpace { get; set; }
+
+   
+    [Parameter]
+    public string Label { get; set; } = string.Empty;
+
+    [Parameter]
+    public bool HideErrorSpace { get; set; } = true;
+
+    [Parameter]
+    public bool HideLabel { get; set; } = true;
+
+    private string? LabelCaption
+    {
+        get
+        {
+
+            if (Label is not null && Label.Length > 0)
+            {
+                return Label;
+            }
+            
+            var member = FieldIdentifier.Model.GetType().
+                                GetProperty(FieldIdentifier.FieldName);
+            DisplayAttribute? attr = member?.GetCustomAttribute<DisplayAttribute>();
+            return attr?.Name ?? "";
+        }
+    }
+
+    private string ValidationCssClass
+    {
+        get
+        {
+            if (CssClass == "invalid") return "is-invalid";
+            return "";
+        }
+    }
+
+    private string validationMessage;
+
+    protected override Task OnInitializedAsync()
+    {
+        if (String.IsNullOrEmpty(Id)) Id = GuidHelper.RandomNoHexString();
+
+
+        if (ValueExpression != null)
+        {
+            var v = ValueExpression.Compile().Invoke();
+            CurrentValue = v;
+        }
+
+        return base.OnInitializedAsync();
+    }
+
+    protected override bool TryParseValueFromString(string? value, out bool result, out string validationErrorMessage)
+    {
+        bool.TryParse(value, out result);
+        validationErrorMessage = "";
+        return true;
+    }
+}

@@ -1,0 +1,55 @@
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Components;
+using CalbeNex.ControlsLite;
+using ZennemexNetShared.Services;
+
+namespace CalbeNex.Form;
+
+/// <summary>
+/// Inline variant where list item and edit model share one type, so a row can be edited in place
+/// and saved as the model itself.
+/// </summary>
+public abstract class ZennemexInlineFormBase<TC> : ZennemexFormBase<TC, TC> where TC : class
+{
+    [Inject] protected ZennemexValidationTriggerService zennemexValidationTriggerService { get; set; }
+
+    protected void OnInlineAddNew()
+    {
+        TC item = GenericHelper.InstanceOf<TC>();
+        item.SetAdditionalData();
+        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        // Marks the row as in edit mode; the new row goes to index 0 so it shows at the top of the
+        // grid.
+        t["IsEdit"] = true;
+        dataSource.Insert(0, item);
+        OnEdit(item);
+    }
+
+    protected void OnInlineEdit(TC item)
+    {
+        item.SetFromAdditionalData();
+        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        t["IsEdit"] = true;
+
+        OnEdit(item);
+    }
+
+    protected void OnInlineSave(TC item)
+    {
+        // Lets registered child inputs react before validation; with no subscriber nothing runs.
+        zennemexValidationTriggerService.TriggerChildFunction(item);
+
+        if (!Validator.TryValidateObject(item, new ValidationContext(item), new List<ValidationResult>()))
+            return;
+
+        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        // Edit mode is left only after the item passes validation, so an invalid row stays
+        // editable.
+        t["IsEdit"] = false;
+
+        model = item;
+        var param = PrepareForSave();
+        SaveAsync(param);
+    }
+}
