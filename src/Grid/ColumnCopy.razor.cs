@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using Microsoft.JSInterop;
 using ZennemexNetShared.Services;
-using ZennemexNetShared.DTOs;
 using ZennemexNetShared.Enumerators;
 using CalbeNex.StaticValueServices;
 

@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using Microsoft.JSInterop;
 using CalbeNex.StaticValueServices;
-using ZennemexNetShared.DTOs;
 using ZennemexNetShared.Services;
 
 namespace CalbeNex.Grid

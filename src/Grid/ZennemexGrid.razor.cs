@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using CalbeNex.Services;
 using CalbeNex.StaticValueServices;
-using ZennemexNetShared.CommunicationParam;
 using ZennemexNetShared.Enumerators;
 using ZennemexNetShared.Models;
 using ZennemexNetShared.Services;

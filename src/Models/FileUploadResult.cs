@@ -1,4 +1,3 @@
-using ZennemexNetShared.Interface;
 using ZennemexNetShared.Models;
 
 namespace CalbeNex.Models;

@@ -4,10 +4,10 @@ namespace CalbeNex.Models;
 
 public class ValueText
 {
-    public required object Value { get; set; }
+    public required dynamic Value { get; set; }
     public string Text { get; set; } = "";
     public string? Code { get; set; } = null;
-    public object? Data { get; set; } = null;
+    public dynamic? Data { get; set; } = null;
     public bool? Checked { get; set; } = null;
     public string? HtmlText { get; set; } = null;
 }
@@ -15,7 +15,7 @@ public class ValueText
 
 public class ValueTextParent
 {
-    public required object Value { get; set; }
+    public required dynamic Value { get; set; }
     public string Text { get; set; } = "";
     public string? HtmlText { get; set; } = null;
     public List<ValueText> Children { get; set; } = [];
@@ -38,7 +38,7 @@ public class ValueTextParent
 
 public class ValueTextGrandParent
 {
-    public required object Value { get; set; }
+    public required dynamic Value { get; set; }
     public string Text { get; set; } = "";
     public string? HtmlText { get; set; } = null;
     public List<ValueTextParent> Children { get; set; } = [];

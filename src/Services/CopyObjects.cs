@@ -1,5 +1,5 @@
-using SysaNiaShared.Enumerators;
-using SysaNiaShared.Services;
+using ZennemexNetShared.Enumerators;
+using ZennemexNetShared.Services;
 using System.Collections;
 using System.Reflection;
 using System.Text.Json;
@@ -176,7 +176,7 @@ namespace CalbeNex.Services
             // rewritten even when no source property targets it.
             foreach (ColumnType column in Enum.GetValues(typeof(ColumnType)))
             {
-                jsonMap.Add(column, new JsonObject());
+                jsonMap.TryAdd(column, new JsonObject());
             }
 
             foreach (PropertyInfo srcProp in sourceProperties)
