@@ -212,7 +212,12 @@ namespace CalbeNex.Controls
         {
             item.Checked = !item.Checked.GetValueOrDefault();
             if (CurrentValue == null) CurrentValue = new();
-            if (item.Checked == true)
+            if (item == selectAllItem)
+            {
+                CurrentValue.Clear();
+                datasource.ForEach(x => { x.Checked = item.Checked; if (item.Checked == true) CurrentValue.Add(x.Value); });
+            }
+            else if (item.Checked == true)
             {
                 CurrentValue.Add(item.Value);
             }
@@ -220,6 +225,7 @@ namespace CalbeNex.Controls
             {
                 CurrentValue.Remove(item.Value);
             }
+            setAllSelectedItem();
             ValueChanged.InvokeAsync(Value);
             EditContext.NotifyFieldChanged(FieldIdentifier);
         }
