@@ -36,4 +36,8 @@ public class FormPage : ComponentBase
         foreach (var (name, value) in ps) b.AddAttribute(4, name, value);
         b.CloseComponent();
     };
+
+    /// <summary>Bind, plus ValidationFor set to the same field, as the edit dialog writes it.</summary>
+    public RenderFragment Input<TComp, TValue>(Expression<Func<TValue>> field, params (string Name, object? Value)[] ps) where TComp : IComponent =>
+        Bind<TComp, TValue>(field, [.. ps, ("ValidationFor", field)]);
 }
