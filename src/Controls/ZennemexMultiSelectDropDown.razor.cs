@@ -284,9 +284,8 @@ namespace CalbeNex.Controls
                 }
                 else
                 {
-                    // Only entries whose Checked is explicitly false count here; entries still
-                    // null are never counted as unchecked.
-                    var uncheckedCount = DataSource.Count(x => x.Value != -1 && x.Checked == false);
+                    // Entries not checked (false, or still null) count here.
+                    var uncheckedCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
                     if (uncheckedCount > 0)
                     {
                         valueFilter.Checked = false;

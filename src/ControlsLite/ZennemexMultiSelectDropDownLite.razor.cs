@@ -224,10 +224,9 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
             }
             else
             {
-                // This counts non-"all" entries that are explicitly unchecked. Entries still at
-                // null are not counted. Zero means the selection is complete, so it collapses to
-                // the single "all" value.
-                int HasItemCount = DataSource.Count(x => x.Value != -1 && x.Checked == false);
+                // This counts non-"all" entries that are not checked (false, or still null). Zero
+                // means the selection is complete, so it collapses to the single "all" value.
+                int HasItemCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
                 if (HasItemCount > 0)
                 {
                     allitemvalue.Checked = false;
