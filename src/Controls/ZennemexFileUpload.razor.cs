@@ -296,7 +296,7 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
         {
             errorList = new List<UploadResult>();
             var resultList = await Http.PostAsync<FileUploadResult>("api/upload/uploadfiles", content, true);
-            var result = resultList.Result.Result;
+            var result = resultList.Result?.Result;
             result?.ForEach(x =>
             {
                 // Previews depend on IsImage, which is computed here from the stored name's
