@@ -1,0 +1,84 @@
+using System.ComponentModel.DataAnnotations;
+using CalbeNex.ControlsLite;
+using CalbeNex.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CalbeNex.Tests.Controls;
+
+public class ControlsLiteTests : BunitContext
+{
+    class Row
+    {
+        [Required(ErrorMessage = "Name is required")] public string? Name { get; set; }
+        [Required(ErrorMessage = "Notes are required")] public string? Notes { get; set; }
+        public bool IsActive { get; set; }
+        [Range(1, int.MaxValue, ErrorMessage = "Pick a category")] public int CategoryId { get; set; }
+        [MinLength(1, ErrorMessage = "Pick a tag")] public List<int> TagIds { get; set; } = new();
+        [Range(typeof(bool), "true", "true", ErrorMessage = "Must be urgent")] public bool IsUrgent { get; set; }
+    }
+
+    public ControlsLiteTests() => Services.AddSingleton<ZennemexValidationTriggerService>();
+
+    [Fact]
+    public void LiteInputs_SetTheirValues_AndShowTheFirstValidationMessageOnInputAndOnTrigger()
+    {
+        var row = new Row();
+        List<ValueText> categories = [new() { Value = 1, Text = "Tools" }, new() { Value = 2, Text = "Toys" }];
+        List<ValueText> tags = [new() { Value = 1, Text = "New" }, new() { Value = 2, Text = "Sale" }];
+        // As the inline page places them: the form's model is the page's, each input binds a field of its row.
+        var cut = Render<FormPage>(p => p.Add(x => x.Model, new object()).Add(x => x.Body, pg => b =>
+        {
+            b.AddContent(0, pg.Bind<ZennemexTextBoxLite<string>, string?>(() => row.Name));
+            b.AddContent(1, pg.Bind<ZennemexTextAreaLite<string>, string?>(() => row.Notes));
+            b.AddContent(2, pg.Bind<ZennemexCheckBoxLite, bool>(() => row.IsActive));
+            b.AddContent(3, pg.Bind<ZennemexDropDownLite<int>, int>(() => row.CategoryId, ("DataSource", categories)));
+            b.AddContent(4, pg.Bind<ZennemexMultiSelectDropDownLite<int>, List<int>>(() => row.TagIds, ("DataSource", tags)));
+            b.AddContent(5, pg.Input<ZennemexRadioButtonLite, bool>(() => row.IsUrgent));
+        }));
+        var trigger = Services.GetRequiredService<ZennemexValidationTriggerService>();
+        var messages = () => cut.FindAll(".validation-message").Select(x => x.TextContent.Trim()).Where(x => x != "").ToArray();
+        var li = (string text) => cut.FindAll("li").Single(x => x.TextContent.Trim() == text);
+
+        cut.InvokeAsync(() => trigger.TriggerChildFunction(new Row()));
+        Assert.Empty(messages());
+        cut.InvokeAsync(() => trigger.TriggerChildFunction(row));
+        Assert.Equal(["Name is required", "Notes are required", "Pick a category", "Pick a tag"], messages());
+
+        cut.Find("input.form-control:not([readonly])").Input("Lamp");
+        cut.Find("textarea").Input("Soft light");
+        Assert.Equal(["Pick a category", "Pick a tag"], messages());
+        cut.Find("input[type=checkbox]").Change(true);
+        li("Toys").Click();
+        li("Sale").Click();
+        cut.Find("input[value=true]").Change("true");
+        Assert.Equal(("Lamp", "Soft light", true, 2, true), (row.Name, row.Notes, row.IsActive, row.CategoryId, row.IsUrgent));
+        Assert.Equal([2], row.TagIds);
+        Assert.Equal("Toys", cut.Find("input.dropdown-toggle").GetAttribute("value"));
+        Assert.Equal("Sale", cut.Find("div.dropdown-toggle .border").TextContent.Trim());
+
+        cut.InvokeAsync(() => trigger.TriggerChildFunction(row));
+        Assert.Empty(messages());
+
+        cut.Find("input.form-control:not([readonly])").Input("");
+        cut.Find("input[value=false]").Change("false");
+        Assert.Equal(["Name is required", "Must be urgent"], messages());
+    }
+
+    [Fact]
+    public void MultiSelectLite_AllCollapsesOnlyWhenEveryEntryIsPicked()
+    {
+        var row = new Row { TagIds = null! };
+        List<ValueText> tags = [new() { Value = -1, Text = "- All -" }, new() { Value = 1, Text = "New" }, new() { Value = 2, Text = "Sale" }];
+        var cut = Render<FormPage>(p => p.Add(x => x.Model, row).Add(x => x.Body, pg =>
+            pg.Bind<ZennemexMultiSelectDropDownLite<int>, List<int>>(() => row.TagIds, ("DataSource", tags))));
+        var li = (string text) => cut.FindAll("li").Single(x => x.TextContent.Trim() == text);
+
+        li("New").Click();
+        Assert.Equal([1], row.TagIds);
+        li("Sale").Click();
+        Assert.Equal([-1], row.TagIds);
+        li("New").Click();
+        Assert.Equal([1], row.TagIds);
+    }
+}
