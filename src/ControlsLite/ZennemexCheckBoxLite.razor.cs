@@ -7,8 +7,11 @@ using System.Reflection;
 
 namespace CalbeNex.ControlsLite;
 
-public partial class ZennemexCheckBoxLite : InputBase<bool>
+public partial class ZennemexCheckBoxLite : InputBase<bool>, IDisposable
 {
+    [Inject]
+    private ZennemexValidationTriggerService? zennemexValidationTriggerService { get; set; }
+
     [Parameter]
     public string? Id { get; set; }
 
@@ -51,7 +54,7 @@ public partial class ZennemexCheckBoxLite : InputBase<bool>
         }
     }
 
-    private string validationMessage;
+    private string? validationMessage;
 
     protected override Task OnInitializedAsync()
     {
@@ -64,7 +67,32 @@ public partial class ZennemexCheckBoxLite : InputBase<bool>
             CurrentValue = v;
         }
 
+        zennemexValidationTriggerService?.RegisterChildFunction(ValidateInput);
+
         return base.OnInitializedAsync();
+    }
+
+    void ValidateInput(object item)
+    {
+        // Only the controls bound to the given model re-validate.
+        if (item == FieldIdentifier.Model)
+        {
+            validateInput();
+        }
+    }
+
+    private void validateInput()
+    {
+        // Checks this property's attributes against the current value; only the first message is kept.
+        var context = new ValidationContext(FieldIdentifier.Model) { MemberName = FieldIdentifier.FieldName };
+        var results = new List<ValidationResult>();
+        validationMessage = Validator.TryValidateProperty(CurrentValue, context, results) ? null : results.FirstOrDefault()?.ErrorMessage;
+        StateHasChanged();
+    }
+
+    public void Dispose()
+    {
+        zennemexValidationTriggerService?.DeRegisterChildFunction(ValidateInput);
     }
 
     protected override bool TryParseValueFromString(string? value, out bool result, out string validationErrorMessage)

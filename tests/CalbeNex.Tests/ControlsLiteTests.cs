@@ -12,7 +12,7 @@ public class ControlsLiteTests : BunitContext
     {
         [Required(ErrorMessage = "Name is required")] public string? Name { get; set; }
         [Required(ErrorMessage = "Notes are required")] public string? Notes { get; set; }
-        public bool IsActive { get; set; }
+        [Range(typeof(bool), "true", "true", ErrorMessage = "Must be active")] public bool IsActive { get; set; }
         [Range(1, int.MaxValue, ErrorMessage = "Pick a category")] public int CategoryId { get; set; }
         [MinLength(1, ErrorMessage = "Pick a tag")] public List<int> TagIds { get; set; } = new();
         [Range(typeof(bool), "true", "true", ErrorMessage = "Must be urgent")] public bool IsUrgent { get; set; }
@@ -43,12 +43,13 @@ public class ControlsLiteTests : BunitContext
         cut.InvokeAsync(() => trigger.TriggerChildFunction(new Row()));
         Assert.Empty(messages());
         cut.InvokeAsync(() => trigger.TriggerChildFunction(row));
-        Assert.Equal(["Name is required", "Notes are required", "Pick a category", "Pick a tag"], messages());
+        Assert.Equal(["Name is required", "Notes are required", "Must be active", "Pick a category", "Pick a tag"], messages());
 
         cut.Find("input.form-control:not([readonly])").Input("Lamp");
         cut.Find("textarea").Input("Soft light");
-        Assert.Equal(["Pick a category", "Pick a tag"], messages());
+        Assert.Equal(["Must be active", "Pick a category", "Pick a tag"], messages());
         cut.Find("input[type=checkbox]").Change(true);
+        Assert.Equal(["Pick a category", "Pick a tag"], messages());
         li("Toys").Click();
         li("Sale").Click();
         cut.Find("input[value=true]").Change("true");
