@@ -158,7 +158,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
         {
             CurrentValue = (TItem)Convert.ChangeType(item.Value, ty);
         }
-
+        validateInput();
     }
 
     protected override string FormatValueAsString(TItem? value)

@@ -255,7 +255,7 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
             }
         }
         ValueChanged.InvokeAsync(this.Value);
-
+        validateInput();
     }
     /// <summary>
     /// This builds a single tag with a remove icon. The icon runs the supplied action, which

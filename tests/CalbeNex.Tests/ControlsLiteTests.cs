@@ -51,7 +51,9 @@ public class ControlsLiteTests : BunitContext
         cut.Find("input[type=checkbox]").Change(true);
         Assert.Equal(["Pick a category", "Pick a tag"], messages());
         li("Toys").Click();
+        Assert.Equal(["Pick a tag"], messages());
         li("Sale").Click();
+        Assert.Empty(messages());
         cut.Find("input[value=true]").Change("true");
         Assert.Equal(("Lamp", "Soft light", true, 2, true), (row.Name, row.Notes, row.IsActive, row.CategoryId, row.IsUrgent));
         Assert.Equal([2], row.TagIds);
