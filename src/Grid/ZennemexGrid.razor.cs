@@ -172,6 +172,8 @@ namespace CalbeNex.Grid
         public void AddColumn(Column column)
         {
             Columns.Add(column);
+            // Columns register while the grid renders its content, so the grid renders again to show them.
+            StateHasChanged();
         }
         public void RemoveColumn(Column column)
         {
