@@ -89,27 +89,27 @@ public class ServiceTests : BunitContext
         bool Spinning() => cut.FindAll(".spinner-border").Count == 1 && cut.FindAll(".fixed-overlay").Count == 1;
 
         loading.Show(); loading.Show(); loading.Hide();
-        Assert.True(Spinning());
+        cut.WaitForAssertion(() => Assert.True(Spinning()));
         loading.Hide();
-        Assert.Empty(cut.Markup.Trim());
+        cut.WaitForAssertion(() => Assert.Empty(cut.Markup.Trim()));
         loading.Hide(); loading.Show();   // an extra hide does not swallow the next show
-        Assert.True(Spinning());
+        cut.WaitForAssertion(() => Assert.True(Spinning()));
     }
 
     [Fact]
-    public void J23_Notification_ShowsEachKindInItsColour_ClosesOnX_AndHidesAfterFiveSeconds()
+    public async Task J23_Notification_ShowsEachKindInItsColour_ClosesOnX_AndHidesAfterFiveSeconds()
     {
         var notes = Services.GetRequiredService<NotificationService>();
         var cut = Render<ZennemexNotification>();
         foreach (var (show, css) in new (Action<string>, string)[] { (notes.ShowMessage, "bg-success"), (notes.ShowError, "bg-danger"), (notes.ShowWarning, "bg-warning") })
         {
-            cut.InvokeAsync(() => show("Hi " + css));
+            await cut.InvokeAsync(() => show("Hi " + css));
             Assert.Equal("Hi " + css, cut.Find("." + css).TextContent.Trim());
         }
-        cut.Find(".fa-times").ParentElement!.Click();
+        await cut.InvokeAsync(() => cut.Find(".fa-times").ParentElement!.Click());
         Assert.Empty(cut.Markup.Trim());
 
-        cut.InvokeAsync(() => notes.ShowMessage("later"));
+        await cut.InvokeAsync(() => notes.ShowMessage("later"));
         Assert.Contains("later", cut.Markup);
         cut.WaitForAssertion(() => Assert.Empty(cut.Markup.Trim()), TimeSpan.FromSeconds(8));
     }
