@@ -224,7 +224,7 @@ namespace CalbeNex.Grid
                         {
                             checkedList[i] = isChecked;
                         }
-                        jsRuntime.InvokeVoidAsync("eval", "$('#chk_" + Id + "_" + (i + 1) + "').prop('checked', " + (isChecked ? "true" : "false") + ")");
+                        jsRuntime.InvokeVoidAsync("eval", "$('#chk_" + Id + "_" + (GridParam.PageSize * (GridParam.PageNumber - 1) + i + 1) + "').prop('checked', " + (isChecked ? "true" : "false") + ")");
                     }
                 }
                 OnCheckChange.InvokeAsync(checkedList);
