@@ -13,6 +13,8 @@ using ZennemexNetShared.Models;
 namespace CalbeNex.Tests;
 
 /// <summary>The backend stand-in hosted in-process, called through CalbeNex's HttpService.</summary>
+// HttpService reads AppConfigService, which other tests of this collection set.
+[Collection("CalbeNex static state")]
 public class ApiStubTests : IAsyncLifetime
 {
     WebApplication app = null!;

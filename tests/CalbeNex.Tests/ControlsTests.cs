@@ -168,10 +168,10 @@ public class ControlsTests : BunitContext
         var cut = Page(m, pg => pg.Input<ZennemexTreeView, TreeNode>(() => m.Tree));
         var box = (string name) => cut.Find("#" + cut.FindAll("label").Single(x => x.TextContent == name).GetAttribute("for"));
 
+        // The nodes' after-render work runs in the background, so each change is awaited through WaitForAssertion.
         box("A").Change(true);
-        Assert.Equal([CheckBoxState.Checked, CheckBoxState.Checked, CheckBoxState.Checked, CheckBoxState.Unchecked],
-            new[] { a1, a2, a, b }.Select(x => x.CheckState));
-        Assert.Equal(CheckBoxState.Indeterminate, m.Tree.CheckState);
+        cut.WaitForAssertion(() => Assert.Equal([CheckBoxState.Checked, CheckBoxState.Checked, CheckBoxState.Checked, CheckBoxState.Unchecked, CheckBoxState.Indeterminate],
+            new[] { a1, a2, a, b, m.Tree }.Select(x => x.CheckState)));
         var rootId = cut.FindAll("label").Single(x => x.TextContent == "All").GetAttribute("for");
         Assert.True(SpinWait.SpinUntil(() =>
         {
@@ -180,12 +180,12 @@ public class ControlsTests : BunitContext
         }, 5000));
 
         box("a1").Change(false);
-        Assert.Equal(CheckBoxState.Indeterminate, a.CheckState);
+        cut.WaitForAssertion(() => Assert.Equal(CheckBoxState.Indeterminate, a.CheckState));
 
         box("a1").Change(true);
+        cut.WaitForAssertion(() => Assert.Equal(CheckBoxState.Checked, a.CheckState));
         box("B").Change(true);
-        Assert.Equal(CheckBoxState.Checked, b1.CheckState);
-        Assert.Equal(CheckBoxState.Checked, m.Tree.CheckState);
+        cut.WaitForAssertion(() => Assert.Equal([CheckBoxState.Checked, CheckBoxState.Checked], new[] { b1, m.Tree }.Select(x => x.CheckState)));
     }
 
     [Fact]
