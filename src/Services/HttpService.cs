@@ -29,65 +29,106 @@ public class HttpService
         // Yields once after showing the loading indicator so the UI can render it before the
         // request starts.
         await Task.Delay(1);
-        var Response = await http.PostAsJsonAsync(Api, Param);
+        HttpResponseMessage Response;
+        try
+        {
+            Response = await http.PostAsJsonAsync(Api, Param);
+        }
+        catch
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+            throw;
+        }
         if( DoPostWork(ref Response,ShowLoading) )
             return await Response.Content.ReadFromJsonAsync<ServerResponse<T>>() ?? new ServerResponse<T>();
         else
             return JsonSerializer.Deserialize<ServerResponse<T>>(await Response.Content.ReadAsStringAsync() ?? "{}") ?? new ServerResponse<T>();
     }
     /// <summary>
-    /// Unlike the generic overload, a failure here returns an empty response and drops the
-    /// substituted error details.
+    /// Like the generic overload, a failure here returns the substituted error payload.
     /// </summary>
     public async Task<ServerResponse<string>> PostAsync(string Api, object? Param = null, bool ShowLoading = true)
     {
         await DoPreWorkAsync(ShowLoading);
         await Task.Delay(1);
-        var Response = await http.PostAsJsonAsync(Api, Param);
+        HttpResponseMessage Response;
+        try
+        {
+            Response = await http.PostAsJsonAsync(Api, Param);
+        }
+        catch
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+            throw;
+        }
         if( DoPostWork(ref Response,ShowLoading) )
             return await Response.Content.ReadFromJsonAsync<ServerResponse<string>>() ?? new ServerResponse<string>();
         else
-            return new ServerResponse<string>();
+            return JsonSerializer.Deserialize<ServerResponse<string>>(await Response.Content.ReadAsStringAsync() ?? "{}") ?? new ServerResponse<string>();
     }
     public async Task<ServerResponse<T>> PostAsync<T>(string Api, MultipartFormDataContent Param, bool ShowLoading = true) where T : class
     {
         await DoPreWorkAsync(ShowLoading);
         await Task.Delay(1);
-        var Response = await http.PostAsync(Api, Param);
+        HttpResponseMessage Response;
+        try
+        {
+            Response = await http.PostAsync(Api, Param);
+        }
+        catch
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+            throw;
+        }
         if( DoPostWork(ref Response,ShowLoading) )
             return await Response.Content.ReadFromJsonAsync<ServerResponse<T>>() ?? new ServerResponse<T>();
         else
-            return new ServerResponse<T>();
+            return JsonSerializer.Deserialize<ServerResponse<T>>(await Response.Content.ReadAsStringAsync() ?? "{}") ?? new ServerResponse<T>();
     }
     /// <summary>
-    /// The parameter object is appended as raw JSON after "?" without URL encoding. A non-success
-    /// status throws from GetFromJsonAsync, and then the loading indicator is not hidden.
+    /// The parameter object is appended as URL-encoded JSON after "?". A non-success status throws
+    /// from GetFromJsonAsync; the loading indicator is hidden either way.
     /// </summary>
     public async Task<ServerResponse<T>> GetAsync<T>(string Api, object? Param = null, bool ShowLoading = true) where T : class
     {
         await DoPreWorkAsync(ShowLoading);
         var mparam = "";
         if (Param != null)
-            mparam = "?" + JsonSerializer.Serialize(Param);
+            mparam = "?" + Uri.EscapeDataString(JsonSerializer.Serialize(Param));
 
-        var Response = await http.GetFromJsonAsync<ServerResponse<T>>(Api + mparam);
-        Response ??= new ServerResponse<T>();
-        if (ShowLoading)
-            loadingService.Hide();
-        return Response;
+        try
+        {
+            var Response = await http.GetFromJsonAsync<ServerResponse<T>>(Api + mparam);
+            Response ??= new ServerResponse<T>();
+            return Response;
+        }
+        finally
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+        }
     }
     public async Task<ServerResponse<string>> GetAsync(string Api, object? Param = null, bool ShowLoading = true)
     {
         await DoPreWorkAsync(ShowLoading);
         var mparam = "";
         if (Param != null)
-            mparam = "?" + JsonSerializer.Serialize(Param);
+            mparam = "?" + Uri.EscapeDataString(JsonSerializer.Serialize(Param));
 
-        var Response = await http.GetFromJsonAsync<ServerResponse<string>>(Api + mparam);
-        Response ??= new ServerResponse<string>();
-        if (ShowLoading)
-            loadingService.Hide();
-        return Response;
+        try
+        {
+            var Response = await http.GetFromJsonAsync<ServerResponse<string>>(Api + mparam);
+            Response ??= new ServerResponse<string>();
+            return Response;
+        }
+        finally
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+        }
     }
 
         /// <summary>
@@ -98,12 +139,18 @@ public class HttpService
         await DoPreWorkAsync(ShowLoading);
         var mparam = "";
         if (Param != null)
-            mparam = "?" + JsonSerializer.Serialize(Param);
+            mparam = "?" + Uri.EscapeDataString(JsonSerializer.Serialize(Param));
 
-        var Response = await http.GetStringAsync(Api + mparam)??"";
-        if (ShowLoading)
-            loadingService.Hide();
-        return Response;
+        try
+        {
+            var Response = await http.GetStringAsync(Api + mparam)??"";
+            return Response;
+        }
+        finally
+        {
+            if (ShowLoading)
+                loadingService.Hide();
+        }
     }
 
     /// <summary>
