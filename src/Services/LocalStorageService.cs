@@ -19,7 +19,7 @@ public class LocalStorageService
     public async Task SetItemAsync(string key, JsonObject value)
     {
         // JSON values are serialized to text before storing, so reading them back needs
-        // GetItemAsync and a separate parse.
+        // GetItemAsync<T>, which parses the stored text.
         await SetItemAsync(key, JsonSerializer.Serialize(value));
     }
 
@@ -48,7 +48,8 @@ public class LocalStorageService
 
     public async Task<T?> GetItemAsync<T>(string key) where T : class
     {
-        return await jSRuntime.InvokeAsync<T?>("localStorage.getItem", key);
+        var value = await jSRuntime.InvokeAsync<string?>("localStorage.getItem", key);
+        return value is null ? null : JsonSerializer.Deserialize<T>(value);
     }
 
     public async Task RemoveItemAsync(string key)
