@@ -48,10 +48,10 @@ namespace CalbeNex.Services
                     // is turned back into valueType, which is int when none is given.
                     addcm.Value = JsonSerializer.Deserialize(addcm.Value.GetRawText(), valueType);
                 }
-                if (sourceType != null)
+                if (sourceType != null && addcm.Data is not null)
                 {
                     // Data is converted only when a sourceType is supplied; otherwise it stays a
-                    // JsonElement.
+                    // JsonElement. An item without Data keeps null.
                     addcm.Data = JsonSerializer.Deserialize(addcm.Data.GetRawText(), sourceType);
                 }
                 retValue.Add(addcm);
