@@ -84,11 +84,11 @@ public abstract class MainLayoutBase : LayoutComponentBase, IDisposable
     }
 
     /// <summary>
-    /// The OnAuthAsync subscription is not removed here; subclasses handle their own cleanup in
-    /// OnDispose.
+    /// Removes the OnAuthAsync subscription; subclasses handle their own cleanup in OnDispose.
     /// </summary>
     public void Dispose()
     {
+        authService.OnAuthAsync -= AuthService_OnAuth;
         OnDispose();
     }
 }
