@@ -138,9 +138,31 @@ public class ServiceTests : BunitContext
     public async Task HttpService_FailedStatusBecomesAnErrorAnswer(HttpStatusCode status, string code, bool isError)
     {
         server.Answer = _ => new HttpResponseMessage(status);
-        var res = await Http().PostAsync<UserAuthInfo>("api/x");
-        Assert.Equal((code, isError), (res.ErrorCode, res.IsError));
-        if (isError) Assert.Contains("500", res.ErrorMessage);
+        // the generic, the plain and the upload POST alike
+        foreach (ServerResponse res in new ServerResponse[] { await Http().PostAsync<UserAuthInfo>("api/x"), await Http().PostAsync("api/x"),
+                     await Http().PostAsync<UserAuthInfo>("api/x", new MultipartFormDataContent()) })
+        {
+            Assert.Equal((code, isError), (res.ErrorCode, res.IsError));
+            if (isError) Assert.Contains("500", res.ErrorMessage);
+        }
+    }
+
+    [Fact]
+    public async Task HttpService_AFailedGetOrAPostWithoutAnswer_StillHidesTheLoader()
+    {
+        var loading = Services.GetRequiredService<LoadingService>();
+        int shows = 0, hides = 0;
+        loading.OnShow += () => shows++;
+        loading.OnHide += () => hides++;
+        server.Answer = _ => new HttpResponseMessage(HttpStatusCode.Unauthorized);
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().GetAsync<UserAuthInfo>("api/x"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().GetAsync("api/x"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().GetAnyAsync("api/x"));
+        server.Answer = _ => throw new HttpRequestException("offline");
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().PostAsync<UserAuthInfo>("api/x"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().PostAsync("api/x"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Http().PostAsync<UserAuthInfo>("api/x", new MultipartFormDataContent()));
+        Assert.Equal((6, 6), (shows, hides));
     }
 
     [Theory]
@@ -226,6 +248,19 @@ public class ServiceTests : BunitContext
 
         Assert.Equal(["k=v", "j={\"a\":1}"], JSInterop.Invocations["localStorage.setItem"].Select(i => string.Join("=", i.Arguments)));
         Assert.Equal("k", JSInterop.VerifyInvoke("localStorage.removeItem").Arguments[0]);
+
+        // the browser hands back the stored text; the generic read parses it
+        JSInterop.Setup<string?>("localStorage.getItem", "j").SetResult("{\"a\":1}");
+        Assert.Equal(1, (int)(await storage.GetItemAsync<JsonObject>("j"))!["a"]!);
+    }
+
+    [Fact]
+    public void CloneDataSource_WithASourceType_KeepsAnItemWithoutData()
+    {
+        var list = new List<Models.ValueText> { new() { Value = 1, Text = "a", Data = new UserAuthInfo { UserName = "Ann" } }, new() { Value = 2, Text = "b" } };
+        var copy = list.CloneDataSource(sourceType: typeof(UserAuthInfo));
+        Assert.Equal("Ann", ((UserAuthInfo)copy[0].Data!).UserName);
+        Assert.Equal((2, "b", null), ((int)copy[1].Value, copy[1].Text, (object?)copy[1].Data));
     }
 
     [Fact]
