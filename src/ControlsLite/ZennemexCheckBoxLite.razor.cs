@@ -49,7 +49,7 @@ public partial class ZennemexCheckBoxLite : InputBase<bool>, IDisposable
     {
         get
         {
-            if (CssClass == "invalid") return "is-invalid";
+            if (CssClass.Split(' ').Contains("invalid")) return "is-invalid";
             return "";
         }
     }

@@ -81,7 +81,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
     {
         get
         {
-            if (CssClass == "invalid") return "is-invalid";
+            if (CssClass.Split(' ').Contains("invalid")) return "is-invalid";
             return "";
         }
     }

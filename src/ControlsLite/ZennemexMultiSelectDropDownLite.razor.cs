@@ -58,10 +58,10 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
                         ? DataSource.Where(x => (x.Text ?? "").ToUpper().IndexOf(SearchText.ToUpper()) >= 0).ToList()
                         : DataSource);
     /// <summary>
-    /// InputBase reports "invalid" from the EditContext. It is mapped to the Bootstrap "is-invalid"
-    /// class.
+    /// InputBase's classes include "invalid" (e.g. "modified invalid") from the EditContext. It is
+    /// mapped to the Bootstrap "is-invalid" class.
     /// </summary>
-    private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+    private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
     private string HasTextCssClass =>
             (CurrentValue == null || CurrentValue.Count<= 0)
                    ? "": "hastext";

@@ -62,9 +62,9 @@ public partial class ZennemexRadioButtonLite : InputBase<bool>
     {
         get
         {
-            // InputBase reports "invalid" for a field with errors; it is mapped to the Bootstrap
-            // "is-invalid" class so the feedback block shows.
-            if (CssClass == "invalid")
+            // InputBase's classes include "invalid" (e.g. "modified invalid") for a field with errors;
+            // it is mapped to the Bootstrap "is-invalid" class so the feedback block shows.
+            if (CssClass.Split(' ').Contains("invalid"))
             {
                 return "is-invalid";
             }

@@ -68,7 +68,7 @@ public partial class ZennemexTextAreaLite<TItem> : InputBase<TItem>, IDisposable
     {
         get
         {
-            if (CssClass == "invalid")
+            if (CssClass.Split(' ').Contains("invalid"))
             {
                 return "is-invalid";
             }

@@ -63,7 +63,7 @@ public partial class ZennemexTextBoxLite<TItem> : InputBase<TItem>, IDisposable
     {
         get
         {
-            if (CssClass == "invalid")
+            if (CssClass.Split(' ').Contains("invalid"))
             {
                 return "is-invalid";
             }

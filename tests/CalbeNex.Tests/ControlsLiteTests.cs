@@ -84,4 +84,24 @@ public class ControlsLiteTests : BunitContext
         li("New").Click();
         Assert.Equal([1], row.TagIds);
     }
+
+    [Fact]
+    public void LiteInputs_MarkAnEditedInvalidField_IsInvalid()
+    {
+        var row = new Row();
+        var cut = Render<FormPage>(p => p.Add(x => x.Model, row).Add(x => x.Body, pg => b =>
+        {
+            b.AddContent(0, pg.Bind<ZennemexTextBoxLite<string>, string?>(() => row.Name));
+            b.AddContent(1, pg.Bind<ZennemexTextAreaLite<string>, string?>(() => row.Notes));
+            b.AddContent(2, pg.Input<ZennemexRadioButtonLite, bool>(() => row.IsUrgent));
+        }));
+
+        cut.Find("input.form-control").Input("");
+        cut.Find("textarea").Input("");
+        cut.Find("input[value=true]").Change("true");
+        cut.Find("input[value=false]").Change("false");
+        Assert.Contains("is-invalid", cut.Find("input.form-control").ClassName);
+        Assert.Contains("is-invalid", cut.Find("textarea").ClassName);
+        Assert.Equal(2, cut.FindAll(".form-check.is-invalid").Count);
+    }
 }
