@@ -110,7 +110,7 @@ public partial class ZennemexTextAreaLite<TItem> : InputBase<TItem>, IDisposable
             {
                 Type = "number";
             }
-            else if(typeof(TItem) == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month") 
+            else if((Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem)) == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month") 
             {
                 Type = "date";
             }
@@ -177,9 +177,11 @@ public partial class ZennemexTextAreaLite<TItem> : InputBase<TItem>, IDisposable
         }
         catch (Exception)
         {
-            // A value that does not convert, e.g. "abc" for an int, becomes default (0 or null)
-            // and no parse error is reported.
+            // A value that does not convert, e.g. "abc" for an int, is reported as a parse error
+            // and leaves the value as it was.
             result = default;
+            validationErrorMessage = $"The {DisplayName ?? FieldIdentifier.FieldName} field is not valid.";
+            return false;
         }
         validationErrorMessage = "";
         
@@ -190,10 +192,9 @@ public partial class ZennemexTextAreaLite<TItem> : InputBase<TItem>, IDisposable
     {
         // Runs on every keystroke, ahead of the change event that feeds the binding, so validation
         // follows typing.
-        var targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
         if (e.Value != null)
         {
-            CurrentValue = (TItem?)Convert.ChangeType(e.Value, targetType);
+            CurrentValueAsString = e.Value.ToString();
         }
         else
         {

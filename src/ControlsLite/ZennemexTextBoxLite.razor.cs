@@ -106,7 +106,7 @@ public partial class ZennemexTextBoxLite<TItem> : InputBase<TItem>, IDisposable
             {
                 Type = "number";
             }
-            else if(typeof(TItem) == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month") 
+            else if((Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem)) == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month") 
             {
                 Type = "date";
             }
@@ -169,8 +169,10 @@ public partial class ZennemexTextBoxLite<TItem> : InputBase<TItem>, IDisposable
         }
         catch (Exception)
         {
-            // Text that does not convert becomes default and no parse error is reported.
+            // Text that does not convert is reported as a parse error and leaves the value as it was.
             result = default;
+            validationErrorMessage = $"The {DisplayName ?? FieldIdentifier.FieldName} field is not valid.";
+            return false;
         }
         validationErrorMessage = "";
         
@@ -180,10 +182,9 @@ public partial class ZennemexTextBoxLite<TItem> : InputBase<TItem>, IDisposable
     private void HandleInput(ChangeEventArgs e)
     {
         // Runs on every keystroke, before the change event that feeds the binding.
-        var targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
         if (e.Value != null)
         {
-            CurrentValue = (TItem?)Convert.ChangeType(e.Value, targetType);
+            CurrentValueAsString = e.Value.ToString();
         }
         else
         {

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using CalbeNex.ControlsLite;
 using CalbeNex.Models;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CalbeNex.Tests.Controls;
@@ -16,6 +17,13 @@ public class ControlsLiteTests : BunitContext
         [Range(1, int.MaxValue, ErrorMessage = "Pick a category")] public int CategoryId { get; set; }
         [MinLength(1, ErrorMessage = "Pick a tag")] public List<int> TagIds { get; set; } = new();
         [Range(typeof(bool), "true", "true", ErrorMessage = "Must be urgent")] public bool IsUrgent { get; set; }
+    }
+
+    class Order
+    {
+        public int Quantity { get; set; } = 5;
+        public int Count { get; set; } = 3;
+        public DateTime? OrderDate { get; set; } = new DateTime(2024, 3, 5);
     }
 
     public ControlsLiteTests() => Services.AddSingleton<ZennemexValidationTriggerService>();
@@ -103,5 +111,24 @@ public class ControlsLiteTests : BunitContext
         Assert.Contains("is-invalid", cut.Find("input.form-control").ClassName);
         Assert.Contains("is-invalid", cut.Find("textarea").ClassName);
         Assert.Equal(2, cut.FindAll(".form-check.is-invalid").Count);
+    }
+
+    [Fact]
+    public void TextLite_NumberFieldsClearWithAParseError_AndNullableDatesShowAsDates()
+    {
+        var order = new Order();
+        var cut = Render<FormPage>(p => p.Add(x => x.Model, order).Add(x => x.Body, pg => b =>
+        {
+            b.AddContent(0, pg.Bind<ZennemexTextBoxLite<int>, int>(() => order.Quantity));
+            b.AddContent(1, pg.Bind<ZennemexTextAreaLite<int>, int>(() => order.Count));
+            b.AddContent(2, pg.Bind<ZennemexTextBoxLite<DateTime?>, DateTime?>(() => order.OrderDate));
+        }));
+
+        cut.Find("input[type=number]").Input("");
+        cut.Find("textarea").Input("x");
+        Assert.Equal((5, 3), (order.Quantity, order.Count));
+        Assert.Equal(["The Quantity field is not valid.", "The Count field is not valid."],
+            cut.FindComponent<EditForm>().Instance.EditContext!.GetValidationMessages());
+        Assert.Equal("2024-03-05", cut.Find("input[type=date]").GetAttribute("value"));
     }
 }
