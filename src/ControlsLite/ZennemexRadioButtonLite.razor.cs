@@ -105,7 +105,6 @@ public partial class ZennemexRadioButtonLite : InputBase<bool>
         if (inputBool != CurrentValue)
         {
             this.CurrentValue = inputBool;
-            this.ValueChanged.InvokeAsync(inputBool);
         }
     }
 }

@@ -131,4 +131,22 @@ public class ControlsLiteTests : BunitContext
             cut.FindComponent<EditForm>().Instance.EditContext!.GetValidationMessages());
         Assert.Equal("2024-03-05", cut.Find("input[type=date]").GetAttribute("value"));
     }
+
+    [Fact]
+    public void RadioButtonLite_RaisesValueChangedOncePerClick()
+    {
+        var row = new Row();
+        var changes = new List<bool>();
+        var cut = Render<FormPage>(p => p.Add(x => x.Model, row).Add(x => x.Body, pg => b =>
+        {
+            b.OpenComponent<ZennemexRadioButtonLite>(0);
+            b.AddAttribute(1, "ValueChanged", EventCallback.Factory.Create<bool>(pg, changes.Add));
+            b.AddAttribute(2, "ValueExpression", (System.Linq.Expressions.Expression<Func<bool>>)(() => row.IsUrgent));
+            b.AddAttribute(3, "ValidationFor", (System.Linq.Expressions.Expression<Func<bool>>)(() => row.IsUrgent));
+            b.CloseComponent();
+        }));
+
+        cut.Find("input[value=true]").Change("true");
+        Assert.Equal([true], changes);
+    }
 }
