@@ -218,9 +218,10 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
         {
             if (item.Value == -1)
             {
-                // Picking "all" discards every other selected value. The block below then adds or
-                // removes the "all" value itself according to its toggled flag.
+                // Picking "all" discards every other selected value and check. The block below then
+                // adds or removes the "all" value itself according to its toggled flag.
                 CurrentValue = new List<TItem>();
+                DataSource.ForEach(x => { if (x != item) x.Checked = false; });
             }
             else
             {
@@ -236,6 +237,7 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
                 else if(HasItemCount == 0)
                 {
                     CurrentValue = new List<TItem>();
+                    DataSource.ForEach(x => x.Checked = x == allitemvalue);
                     allitem = true;
                     CurrentValue.Add(allitemvalue.Value);
                 }
@@ -255,6 +257,7 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
             }
         }
         ValueChanged.InvokeAsync(this.Value);
+        EditContext?.NotifyFieldChanged(FieldIdentifier);
         validateInput();
     }
     /// <summary>

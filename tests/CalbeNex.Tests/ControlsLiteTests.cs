@@ -133,6 +133,27 @@ public class ControlsLiteTests : BunitContext
     }
 
     [Fact]
+    public void MultiSelectLite_ChecksFollowTheValue_WhenAllIsPickedOrCollapsedTo()
+    {
+        var row = new Row { TagIds = [1] };
+        List<ValueText> tags = [new() { Value = -1, Text = "- All -" }, new() { Value = 1, Text = "New" }, new() { Value = 2, Text = "Sale" }];
+        // Rendered alone, so nothing re-renders it with its DataSource after a pick.
+        var cut = Render<ZennemexMultiSelectDropDownLite<int>>(p => p.Add(x => x.Value, row.TagIds).Add(x => x.DataSource, tags)
+            .Add(x => x.ValueChanged, v => row.TagIds = v).Add(x => x.ValueExpression, () => row.TagIds));
+        var li = (string text) => cut.FindAll("li").Single(x => x.TextContent.Trim() == text);
+        var checkedTexts = () => cut.FindAll("li:has(.fa-check)").Select(x => x.TextContent.Trim()).ToArray();
+
+        li("- All -").Click();
+        Assert.Equal(["- All -"], checkedTexts());
+        li("New").Click();
+        li("Sale").Click();
+        Assert.Equal([-1], row.TagIds);
+        Assert.Equal(["- All -"], checkedTexts());
+        li("Sale").Click();
+        Assert.Equal([2], row.TagIds);
+    }
+
+    [Fact]
     public void RadioButtonLite_RaisesValueChangedOncePerClick()
     {
         var row = new Row();
