@@ -32,7 +32,7 @@ namespace CalbeNex.Controls
 
                     // The None entry is inserted after All, so it ends up first in the list.
                     if (datasource.FindIndex(x => x.Value == dv) < 0)
-                        datasource.Insert(0, new ValueTextGrandParent { Value = dv, Text = "", Children = new() { new ValueTextParent { Value = dv, Text = "- None - ", Children = new() { new ValueText { Value = dv, Text = "- None - " }  } } } });
+                        datasource.Insert(0, new ValueTextGrandParent { Value = dv, Text = "", Children = new() { new ValueTextParent { Value = dv, Text = "", Children = new() { new ValueText { Value = dv, Text = "- None - " }  } } } });
                 }
             
             } }
@@ -136,11 +136,12 @@ namespace CalbeNex.Controls
             if (ch == null) return "";
 
             // When group and subgroup share a text, the name is shown once, e.g. "Fruit - Apple"
-            // rather than "Fruit - Fruit - Apple".
+            // rather than "Fruit - Fruit - Apple"; when both are empty, as for None, only the
+            // item's text is shown.
             if (gp.Text != pa.Text)
                 return $"{gp.Text} - {pa.Text} - {ch.Text}";
 
-            return $"{gp.Text} - {ch.Text}";
+            return gp.Text.Length > 0 ? $"{gp.Text} - {ch.Text}" : ch.Text;
         }
 
     }

@@ -142,6 +142,17 @@ public class DropDownTests : BunitContext
         Assert.Equal("Drinks - Tea", cut.Find("input.dropdown-toggle").GetAttribute("value"));
     }
 
+    [Fact]
+    public void DropDownWithGrandParent_NoneShowsItsCaptionOnce()
+    {
+        var m = new Model();
+        var cut = Page(m, pg => pg.Input<ZennemexDropDownWithGrandParent<int>, int>(() => m.Choice,
+            ("ShowNoneOption", true), ("DataSource", new List<ValueTextGrandParent> { new() { Value = 100, Text = "Food", Children = Groups() } })));
+
+        Assert.Equal("- None -", cut.Find("input.dropdown-toggle").GetAttribute("value")!.Trim());
+        Assert.DoesNotContain("- None -", Texts(cut.FindAll(".dropdown-menuitems .b-600")));
+    }
+
     [Theory]
     [InlineData("", "Apple,Cherry")]
     [InlineData("fRu", "Apple,Cherry")]
