@@ -59,7 +59,7 @@ namespace CalbeNex.Controls
             {
                 // InputBase reports "invalid" after failed validation; it is mapped to the
                 // Bootstrap "is-invalid" class.
-                if (CssClass == "invalid")
+                if (CssClass.Split(' ').Contains("invalid"))
                     return "is-invalid";
                 return "";
             }

@@ -73,7 +73,7 @@ namespace CalbeNex.Controls
 
         private List<ValueText> FilteredDataSource => SearchText.Trim().Length > 0 ? DataSource.Where(x => (x.Text ?? "").ToUpper().IndexOf(SearchText.ToUpper()) >= 0).ToList() : DataSource;
 
-        private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : string.Empty;
+        private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : string.Empty;
 
         private string HasTextCssClass => CurrentValue is not null && CurrentValue.Count > 0? "hastext": string.Empty;
 

@@ -51,7 +51,7 @@ namespace CalbeNex.Controls
         }
 
         private string ValidationCssClass =>
-            CssClass == "invalid" ? "is-invalid" : "";
+            CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         private string HasTextCssClass =>
         (CurrentValueAsString ?? "") == "" ? "" : "hastext";

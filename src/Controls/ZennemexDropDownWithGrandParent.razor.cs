@@ -65,7 +65,7 @@ namespace CalbeNex.Controls
 
         private List<ValueTextGrandParent> datasource = new();
         private string SearchText = "";
-        private string ValidationCssClass => (CssClass == "invalid") ? "is-invalid" : "";
+        private string ValidationCssClass => (CssClass.Split(' ').Contains("invalid")) ? "is-invalid" : "";
         private string HasTextCssClass => (CurrentValueAsString ?? "").Length > 0 ? "hastext" : "";
 
         protected override Task OnInitializedAsync()

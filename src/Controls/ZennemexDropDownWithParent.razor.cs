@@ -74,7 +74,7 @@ namespace CalbeNex.Controls
 
         private IEnumerable<ValueTextParent> FilteredDataSource => DataSource;
 
-        private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
         private string HasTextCssClass => (CurrentValueAsString ?? "").Length > 0 ? "hastext" : "";
 
         private List<ValueTextParent> datasource = new();

@@ -97,7 +97,7 @@ namespace CalbeNex.Controls
             {
                 // InputBase reports "invalid" for a field with validation errors, which maps to
                 // the Bootstrap is-invalid class.
-                return CssClass == "invalid" ? "is-invalid" : "";
+                return CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
             }
         }
 

@@ -70,11 +70,11 @@ namespace CalbeNex.Controls
         }
 
         /// <summary>
-        /// Adds "is-invalid" only when CssClass is exactly "invalid". Any additional class means it
-        /// won't match.
+        /// Adds "is-invalid" when CssClass holds "invalid", e.g. "modified invalid" after an edit
+        /// that fails validation.
         /// </summary>
         private string ValidationCssClass
-          => this.CssClass == "invalid" ? "is-invalid" : "";
+          => this.CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -49,7 +49,7 @@ namespace CalbeNex.Controls
             }
         }
 
-        private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
 
         protected override Task OnInitializedAsync()

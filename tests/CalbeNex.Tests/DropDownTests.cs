@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CalbeNex.Controls;
 using CalbeNex.Models;
 using CalbeNex.StaticValueServices;
@@ -12,6 +13,7 @@ public class DropDownTests : BunitContext
         public int Choice { get; set; }
         public int? Maybe { get; set; }
         public List<int>? Ids { get; set; }
+        [Range(2, 9)] public int Ranged { get; set; }
     }
 
     IRenderedComponent<FormPage> Page(Model m, Func<FormPage, RenderFragment> body) =>
@@ -116,6 +118,15 @@ public class DropDownTests : BunitContext
         cut.FindAll(".ps-4")[1].Click();
         Assert.Equal(2, m.Choice);
         Assert.Equal("Fruit - Cherry", cut.Find("input.dropdown-toggle").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void DropDownWithParent_AnEditedFieldThatFailsValidationShowsIsInvalid()
+    {
+        var m = new Model();
+        var cut = Page(m, pg => pg.Input<ZennemexDropDownWithParent<int>, int>(() => m.Ranged, ("DataSource", Groups())));
+        cut.FindAll(".ps-4")[0].Click();
+        Assert.Contains("is-invalid", cut.Find("input.dropdown-toggle").ClassList);
     }
 
     [Fact]
