@@ -209,8 +209,8 @@ namespace CalbeNex.Controls
             // Nothing happens when the checked option is clicked again.
             if (boo != this.CurrentValue)
             {
+                // Setting CurrentValue raises ValueChanged.
                 this.CurrentValue = boo;
-                this.ValueChanged.InvokeAsync(boo);
             }
         }
     }

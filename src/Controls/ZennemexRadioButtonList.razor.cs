@@ -92,10 +92,17 @@ namespace CalbeNex.Controls
             var type0 = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
             if( e.Value != null )
             { 
-                // The radio's string value is converted back to TItem before it is stored in
-                // CurrentValue.
-                CurrentValue = (TItem) Convert.ChangeType(e.Value, type0);
-                ValueChanged.InvokeAsync(CurrentValue);
+                // The radio's string value is converted back to TItem (an enum by name) before it
+                // is stored in CurrentValue, which raises ValueChanged. A value that does not
+                // convert becomes default(TItem), as in TryParseValueFromString.
+                try
+                {
+                    CurrentValue = (TItem)(type0.IsEnum ? Enum.Parse(type0, e.Value.ToString()!) : Convert.ChangeType(e.Value, type0));
+                }
+                catch (Exception)
+                {
+                    CurrentValue = default;
+                }
                 StateHasChanged();
             }
         }

@@ -22,6 +22,7 @@ public class ControlsTests : BunitContext
         public decimal Amount { get; set; }
         public List<int>? Ids { get; set; }
         public TreeNode Tree { get; set; } = new();
+        public DayOfWeek Day { get; set; }
     }
 
     public ControlsTests() => JSInterop.Mode = JSRuntimeMode.Loose;
@@ -144,6 +145,17 @@ public class ControlsTests : BunitContext
         Assert.Equal(3, m.Choice);
         Assert.True(cut.Find("input[value='3']").HasAttribute("checked"));
         Assert.False(cut.Find("input[value='1']").HasAttribute("checked"));
+    }
+
+    [Fact]
+    public void RadioButtonList_PickingARadioSetsAnEnumValue()
+    {
+        var m = new Model();
+        List<ValueText> days = [new() { Value = DayOfWeek.Monday, Text = "Mon" }, new() { Value = DayOfWeek.Tuesday, Text = "Tue" }];
+        var cut = Page(m, pg => pg.Input<ZennemexRadioButtonList<DayOfWeek>, DayOfWeek>(() => m.Day, ("DataSource", days)));
+
+        cut.Find("input[value=Tuesday]").Change("Tuesday");
+        Assert.Equal(DayOfWeek.Tuesday, m.Day);
     }
 
     [Fact]
