@@ -205,7 +205,7 @@ namespace CalbeNex.Controls
 
         protected override string FormatValueAsString(List<TItem>? value)
         {
-            return string.Join(",",Value?.ToString());
+            return string.Join(",",value ?? new List<TItem>());
         }
 
         protected void ClickItem(ValueText item)

@@ -258,7 +258,7 @@ namespace CalbeNex.Controls
 
         protected override string? FormatValueAsString(List<TItem>? value)
         {
-            return string.Join(",", new string[] { Value?.ToString() });
+            return string.Join(",", value ?? new List<TItem>());
         }
 
         protected void ClickItem(ValueText item)
@@ -277,10 +277,11 @@ namespace CalbeNex.Controls
             {
                 if (item.Value == -1)
                 {
-                    // Clicking "All" empties the selection. The general step further down then
-                    // adds -1 if "All" became checked, leaving the value as [-1], or removes it,
-                    // leaving it empty. Other entries' Checked flags are left as they are.
+                    // Clicking "All" empties the selection and unchecks the other entries. The
+                    // general step further down then adds -1 if "All" became checked, leaving the
+                    // value as [-1], or removes it, leaving it empty.
                     CurrentValue = new List<TItem>();
+                    DataSource.ForEach(x => { if (x != item) x.Checked = false; });
                 }
                 else
                 {
@@ -295,10 +296,12 @@ namespace CalbeNex.Controls
                     }
                     else if (uncheckedCount == 0)
                     {
-                        // Once no real entry is left unchecked, the value collapses to just [-1].
-                        // isOverride stops the clicked entry itself from being added afterwards.
+                        // Once no real entry is left unchecked, the value collapses to just [-1]
+                        // and "All" is checked. isOverride stops the clicked entry itself from
+                        // being added afterwards.
                         CurrentValue = new List<TItem>();
                         isOverride = true;
+                        valueFilter.Checked = true;
                         CurrentValue.Add(valueFilter.Value);
                     }
                 }
