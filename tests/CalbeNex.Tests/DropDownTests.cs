@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CalbeNex.Controls;
 using CalbeNex.Models;
 using CalbeNex.StaticValueServices;
@@ -12,6 +13,7 @@ public class DropDownTests : BunitContext
         public int Choice { get; set; }
         public int? Maybe { get; set; }
         public List<int>? Ids { get; set; }
+        [Range(2, 9)] public int Ranged { get; set; }
     }
 
     IRenderedComponent<FormPage> Page(Model m, Func<FormPage, RenderFragment> body) =>
@@ -119,6 +121,15 @@ public class DropDownTests : BunitContext
     }
 
     [Fact]
+    public void DropDownWithParent_AnEditedFieldThatFailsValidationShowsIsInvalid()
+    {
+        var m = new Model();
+        var cut = Page(m, pg => pg.Input<ZennemexDropDownWithParent<int>, int>(() => m.Ranged, ("DataSource", Groups())));
+        cut.FindAll(".ps-4")[0].Click();
+        Assert.Contains("is-invalid", cut.Find("input.dropdown-toggle").ClassList);
+    }
+
+    [Fact]
     public void DropDownWithGrandParent_TwoLevelMenu_BoxShowsGroupSubItem()
     {
         var m = new Model();
@@ -140,6 +151,17 @@ public class DropDownTests : BunitContext
         cut.Find(".search-item input").Input("");
         items()[4].Click();
         Assert.Equal("Drinks - Tea", cut.Find("input.dropdown-toggle").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void DropDownWithGrandParent_NoneShowsItsCaptionOnce()
+    {
+        var m = new Model();
+        var cut = Page(m, pg => pg.Input<ZennemexDropDownWithGrandParent<int>, int>(() => m.Choice,
+            ("ShowNoneOption", true), ("DataSource", new List<ValueTextGrandParent> { new() { Value = 100, Text = "Food", Children = Groups() } })));
+
+        Assert.Equal("- None -", cut.Find("input.dropdown-toggle").GetAttribute("value")!.Trim());
+        Assert.DoesNotContain("- None -", Texts(cut.FindAll(".dropdown-menuitems .b-600")));
     }
 
     [Theory]
