@@ -62,7 +62,7 @@ namespace CalbeNex.Controls
 
         private string cssClass => "form-control " + HasTextCssClass + " " + ValidationCssClass;
 
-        private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         private string HasTextCssClass
         {
@@ -151,7 +151,7 @@ namespace CalbeNex.Controls
                 {
                     Type = "number";
                 }
-                else if (itemType == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month")
+                else if ((Nullable.GetUnderlyingType(itemType) ?? itemType) == typeof(DateTime) && Type != "date" && Type != "datetime-local" && Type != "month")
                 {
                     Type = "date";
                 }
@@ -203,6 +203,8 @@ namespace CalbeNex.Controls
             catch (Exception)
             {
                 result = default;
+                validationErrorMessage = $"The {DisplayName ?? FieldIdentifier.FieldName} field is not valid.";
+                return false;
             }
             validationErrorMessage = "";
             return true;

@@ -53,7 +53,7 @@ namespace CalbeNex.Controls
 
         string cssClass => "form-control " + HasTextCssClass + " " + ValidationCssClass;
 
-        string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -112,8 +112,8 @@ namespace CalbeNex.Controls
 
         /// <summary>
         /// Type is forced to "number" for int and decimal even when the caller sets it. For
-        /// DateTime, a caller value of date, datetime-local or month is kept and anything else
-        /// becomes "date". Nullable types are not matched here, so they keep the caller's Type.
+        /// DateTime and DateTime?, a caller value of date, datetime-local or month is kept and
+        /// anything else becomes "date".
         /// </summary>
         protected override Task OnInitializedAsync()
         {
@@ -127,7 +127,7 @@ namespace CalbeNex.Controls
             {
                 Type = "number";
             }
-            else if (typeof(TItem) == typeof(DateTime))
+            else if ((Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem)) == typeof(DateTime))
             {
                 var inputSupportsNativePicker = Type == "date" || Type == "datetime-local" || Type == "month";
 
@@ -179,8 +179,8 @@ namespace CalbeNex.Controls
 
         /// <summary>
         /// Uses Convert.ChangeType on the underlying type of a nullable. For example, "42" becomes
-        /// 42 for int?. A failed conversion silently gives default(TItem), and the method always
-        /// reports success with no message.
+        /// 42 for int?. A failed conversion gives default(TItem) and reports failure with a
+        /// "field is not valid" message.
         /// </summary>
         protected override bool TryParseValueFromString(string? value, [MaybeNullWhen(false)] out TItem result, out string? validationErrorMessage)
         {
@@ -199,6 +199,8 @@ namespace CalbeNex.Controls
             catch (Exception)
             {
                 result = default!;
+                validationErrorMessage = $"The {DisplayName ?? FieldIdentifier.FieldName} field is not valid.";
+                return false;
             }
 
             validationErrorMessage = "";

@@ -16,6 +16,7 @@ public class ControlsTests : BunitContext
         public int Qty { get; set; }
         public decimal Price { get; set; }
         public DateTime Due { get; set; }
+        public DateTime? When { get; set; }
         public string? Notes { get; set; }
         public bool Flag { get; set; }
         public int Choice { get; set; }
@@ -74,6 +75,28 @@ public class ControlsTests : BunitContext
         Assert.Equal("line 1\nline 2", m.Notes);
         Assert.Equal("5", cut.Find("textarea").GetAttribute("rows"));
         Assert.Equal("Max 200 chars", cut.Find("div.text-secondary").TextContent);
+    }
+
+    [Fact]
+    public void TextBox_TextArea_FlagTextThatDoesNotConvert_MarkEditedInvalidFields_ShowNullableDates()
+    {
+        var m = new Model { Title = "Lamp", Qty = 7, Choice = 3, When = new DateTime(2024, 3, 5) };
+        var cut = Page(m, pg => All(
+            pg.Input<ZennemexTextBox<string>, string?>(() => m.Title),
+            pg.Input<ZennemexTextBox<int>, int>(() => m.Qty),
+            pg.Input<ZennemexTextArea<int>, int>(() => m.Choice),
+            pg.Input<ZennemexTextBox<DateTime?>, DateTime?>(() => m.When),
+            pg.Input<ZennemexTextArea<DateTime?>, DateTime?>(() => m.When)));
+        var fields = () => cut.FindAll(".form-control");
+
+        Assert.Equal(("date", "2024-03-05", "2024-03-05"), (fields()[3].GetAttribute("type"), fields()[3].GetAttribute("value"), fields()[4].GetAttribute("value")));
+        fields()[0].Input("");
+        fields()[1].Change("abc");
+        fields()[2].Input("abc");
+        Assert.Equal((7, 3), (m.Qty, m.Choice));
+        Assert.Equal(["The Title field is required.", "The Qty field is not valid.", "The Choice field is not valid.", "", ""],
+            cut.FindAll(".invalid-feedback").Select(x => x.TextContent.Trim()));
+        Assert.All(fields().Take(3), x => Assert.Contains("is-invalid", x.ClassName));
     }
 
     [Fact]
