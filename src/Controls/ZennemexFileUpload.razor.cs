@@ -129,8 +129,9 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
         platformService = ServiceProvider.GetService<IPlatformService>();
     }
     /// <summary>
-    /// The accepted extensions are the union of the enabled categories, so enabling none leaves the
-    /// list empty, and an empty list accepts every extension.
+    /// The accepted extensions are the union of the enabled categories. Enabling none leaves the
+    /// list empty, and then the caller's ExtensionsAllowed applies; if that is empty too, every
+    /// extension is accepted.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
@@ -238,13 +239,12 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
         foreach (var file in e.GetMultipleFiles(10))
         {
             var ext = file.Name.Split(".").Last();
-            // The allowed list is rebuilt from the extension list for each file, replacing
-            // whatever the parameter held.
-            ExtensionsAllowed = string.Join(",", extlist);
-            // An empty extension list means any extension is accepted. The comparison is
-            // case-sensitive against the lowercase lists, and a name without a dot is checked as a
-            // whole.
-            if (ExtensionsAllowed.Length > 0 && ExtensionsAllowed.Split(",").SingleOrDefault(x => x == ext) == null)
+            // When a category is enabled, the allowed list is rebuilt from the extension list for
+            // each file, replacing whatever the parameter held.
+            if (extlist.Count > 0) ExtensionsAllowed = string.Join(",", extlist);
+            // An empty extension list means any extension is accepted. The comparison ignores
+            // case, so "PHOTO.PNG" matches "png", and a name without a dot is checked as a whole.
+            if (ExtensionsAllowed.Length > 0 && ExtensionsAllowed.Split(",").SingleOrDefault(x => x.Equals(ext, StringComparison.OrdinalIgnoreCase)) == null)
             {
                 uploadResults.Add(new UploadResult
                 {
@@ -264,13 +264,13 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                     ErrorMessage = file.Name + " - file size limit exceeded"
                 });
             }
-            else if (uploadResults.SingleOrDefault(f => f.FileName == file.Name) == null)
+            else if (uploadResults.FirstOrDefault(f => f.FileName == file.Name) == null)
             {
                 try
                 {
                     // Read File
                     var fileContent = new StreamContent(file.OpenReadStream(maxAllowedSize: 150000000));
-                    fileContent.Headers.ContentType = new MediaTypeHeaderValue(file.ContentType);
+                    fileContent.Headers.ContentType = new MediaTypeHeaderValue(string.IsNullOrEmpty(file.ContentType) ? "application/octet-stream" : file.ContentType);
 
                     content.Add(
                         content: fileContent,
@@ -356,6 +356,7 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                 else if (UseCamera && platformService.PlatformName != "WEB")
                 {
                     builder.OpenComponent<InputFile>(12);
+                    builder.AddComponentParameter(113, "id", Id);
                     builder.AddMultipleAttributes(13, AdditionalAttributes);
                     builder.AddComponentParameter(14, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnInputFileChange));
                     // The browser picker is limited to the same extensions, each given a leading
@@ -373,6 +374,7 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                 else
                 {
                     builder.OpenComponent<InputFile>(22);
+                    builder.AddComponentParameter(114, "id", Id);
                     builder.AddMultipleAttributes(23, AdditionalAttributes);
                     builder.AddComponentParameter(24, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnInputFileChange));
                     builder.AddComponentParameter(25, "accept", string.Join(",", extlist.Select(x => "." + x)));
@@ -500,7 +502,7 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                         }
                         builder.OpenElement(87, "td");
                         builder.OpenComponent<InputTextArea>(88);
-                        builder.AddComponentParameter(89, "row", "1");
+                        builder.AddComponentParameter(89, "rows", "1");
                         builder.AddComponentParameter(90, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, InputValueChanged));
                         builder.AddComponentParameter(91, "class", "form-control");
                         builder.AddComponentParameter(92, "Value", result.Description);
@@ -571,7 +573,7 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                 return;
             }
             // A null stream means no photo was taken, and nothing changes.
-            Stream stream = await cameraService.TakePhotoAsync();
+            using Stream stream = await cameraService.TakePhotoAsync();
             if (stream == null) return;
             using var ms = new MemoryStream();
             await stream.CopyToAsync(ms);

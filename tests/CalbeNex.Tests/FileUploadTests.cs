@@ -89,6 +89,18 @@ public class FileUploadTests : BunitContext
     }
 
     [Fact]
+    public void FileUpload_AcceptsUpperCaseExtensions_EmptyContentTypes_AndNamesListedTwice()
+    {
+        m.Files = [new() { FileName = "test.jpg", StoredFileName = "a.jpg" }, new() { FileName = "test.jpg", StoredFileName = "b.jpg" }];
+        var cut = Page();
+
+        cut.FindComponent<InputFile>().UploadFiles(File("PHOTO.PNG", type: "image/png"), File("notes.txt", type: ""), File("test.jpg"));
+
+        Assert.Equal(["PHOTO.PNG", "notes.txt"], api.Posts.Single().Files);
+        Assert.Equal(["test.jpg", "test.jpg", "PHOTO.PNG", "notes.txt"], Rows(cut));
+    }
+
+    [Fact]
     public void FileUpload_ServerFailureLeavesTheListAsItWas()
     {
         var cut = Page();
