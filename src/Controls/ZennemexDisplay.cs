@@ -30,6 +30,7 @@ public class ZennemexDisplay<TItem> : InputBase<TItem>
             if (ShowInMultiline)
             {
                 __builder.OpenElement(6, "textarea");
+                __builder.AddAttribute(42, "id", Id);
                 __builder.AddAttribute(7, "readonly");
                 __builder.AddAttribute(8, "class", cssClass);
                 __builder.AddAttribute(9, "disabled", IsDisabled);
@@ -42,6 +43,7 @@ public class ZennemexDisplay<TItem> : InputBase<TItem>
             else
             {
                 __builder.OpenElement(13, "input");
+                __builder.AddAttribute(43, "id", Id);
                 __builder.AddAttribute(14, "readonly");
                 __builder.AddAttribute(15, "class", cssClass);
                 __builder.AddAttribute(16, "disabled", IsDisabled);
@@ -55,6 +57,7 @@ public class ZennemexDisplay<TItem> : InputBase<TItem>
         else
         {
             __builder.OpenElement(20, "input");
+            __builder.AddAttribute(44, "id", Id);
             __builder.AddAttribute(21, "readonly");
             __builder.AddAttribute(22, "class", cssClass);
             __builder.AddAttribute(23, "disabled", IsDisabled);
@@ -142,7 +145,7 @@ public class ZennemexDisplay<TItem> : InputBase<TItem>
 
     private string cssClass => "form-control ";
     
-    private string ValidationCssClass =>  (CssClass == "invalid") ? "is-invalid" :  (""); 
+    private string ValidationCssClass =>  (CssClass.Split(' ').Contains("invalid")) ? "is-invalid" :  (""); 
 
     protected override Task OnInitializedAsync()
     {

@@ -129,7 +129,7 @@ namespace CalbeNex.Controls
             }
         }
 
-        private string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        private string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         private string HasTextCssClass => (CurrentValueAsString ?? "").Length > 0 ? "hastext" : "";
 
@@ -149,6 +149,7 @@ namespace CalbeNex.Controls
             builder.AddAttribute(5, "class", "dropdown");
 
             builder.OpenElement(6, "input");
+            builder.AddAttribute(43, "id", Id);
             // The visible input is read-only. The value only changes through ClickItem, so the
             // onchange binder is not reached from typing.
             builder.AddAttribute(7, "readonly", true);
