@@ -18,7 +18,7 @@ namespace CalbeNex.Controls
     /// view share one element id; script functions keep them in step and report edits back through
     /// CallAfterSetValue.
     /// </summary>
-    public class ZennemexRichTextBox : InputBase<string>, IDisposable
+    public class ZennemexRichTextBox : InputBase<string>
     {
         [Inject]
         private IJSRuntime jsRuntime { get; set; } = default!;
@@ -63,7 +63,7 @@ namespace CalbeNex.Controls
         /// </summary>
         string cssClass => "form-control " + HasTextCssClass + " " + ValidationCssClass;
 
-        string ValidationCssClass => CssClass == "invalid" ? "is-invalid" : "";
+        string ValidationCssClass => CssClass.Split(' ').Contains("invalid") ? "is-invalid" : "";
 
         string HasTextCssClass
         {
@@ -319,9 +319,10 @@ namespace CalbeNex.Controls
 
         /// <summary>
         /// Removes the static event subscription. Without this, the shared handler would keep a
-        /// reference to this component after it is gone.
+        /// reference to this component after it is gone. InputBase's own disposal, which calls
+        /// this, also removes its edit context subscription.
         /// </summary>
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
             JsInvokeService.CallAfterRichTextBoxSetValueFn -= CallAfterSetValue;
         }
