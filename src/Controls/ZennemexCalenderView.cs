@@ -115,9 +115,12 @@ namespace CalbeNex.Controls
                 {
                     builder.OpenElement(27, "div");
                     builder.AddAttribute(28, "class", "col text-center border b text-secondary " + DayCellCss);
-                    // Each cell captures its own day; padding cells also get a handler and report
-                    // DateTime.MinValue when clicked.
-                    builder.AddAttribute<MouseEventArgs>(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ClickDay(day)));
+                    // Each cell captures its own day; padding cells get no handler, so clicking one
+                    // reports nothing.
+                    if (day != DateTime.MinValue)
+                    {
+                        builder.AddAttribute<MouseEventArgs>(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ClickDay(day)));
+                    }
                     // DateTime.MinValue marks a padding cell before the first or after the last
                     // day, so it shows no number and no content.
                     if (day != DateTime.MinValue)
