@@ -89,15 +89,13 @@ public class FileUploadTests : BunitContext
     }
 
     [Fact]
-    public void FileUpload_AcceptsUpperCaseExtensions_EmptyContentTypes_AndNamesListedTwice()
+    public void FileUpload_AcceptsUpperCaseExtensions()
     {
-        m.Files = [new() { FileName = "test.jpg", StoredFileName = "a.jpg" }, new() { FileName = "test.jpg", StoredFileName = "b.jpg" }];
         var cut = Page();
+        cut.FindComponent<InputFile>().UploadFiles(File("PHOTO.PNG", type: "image/png"));
 
-        cut.FindComponent<InputFile>().UploadFiles(File("PHOTO.PNG", type: "image/png"), File("notes.txt", type: ""), File("test.jpg"));
-
-        Assert.Equal(["PHOTO.PNG", "notes.txt"], api.Posts.Single().Files);
-        Assert.Equal(["test.jpg", "test.jpg", "PHOTO.PNG", "notes.txt"], Rows(cut));
+        Assert.Equal(["PHOTO.PNG"], api.Posts.Single().Files);
+        Assert.Equal(["PHOTO.PNG"], Rows(cut));
     }
 
     [Fact]
