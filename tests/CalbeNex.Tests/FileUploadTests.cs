@@ -89,6 +89,16 @@ public class FileUploadTests : BunitContext
     }
 
     [Fact]
+    public void FileUpload_AcceptsUpperCaseExtensions()
+    {
+        var cut = Page();
+        cut.FindComponent<InputFile>().UploadFiles(File("PHOTO.PNG", type: "image/png"));
+
+        Assert.Equal(["PHOTO.PNG"], api.Posts.Single().Files);
+        Assert.Equal(["PHOTO.PNG"], Rows(cut));
+    }
+
+    [Fact]
     public void FileUpload_ServerFailureLeavesTheListAsItWas()
     {
         var cut = Page();
