@@ -145,12 +145,12 @@ namespace CalbeNex.Grid
                     builder.OpenElement(29, "input");
                     builder.AddAttribute(30, "class", "form-check-input");
                     builder.AddAttribute(31, "type", "radio");
-                    builder.AddAttribute(32, "name", "inlineRadioOptions");
-                    builder.AddAttribute(33, "id", "inlineRadio1");
+                    builder.AddAttribute(32, "name", "rd_" + columnId);
+                    builder.AddAttribute(33, "id", "rd1__" + columnId);
                     builder.AddAttribute(34, "checked", boolval == 1);
                     builder.AddAttribute(35, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, () => { boolval = 1; }));
                     builder.CloseElement();
-                    builder.AddMarkupContent(36, "<label class=\"form-check-label\" for=\"inlineRadio1\">True</label>");
+                    builder.AddMarkupContent(36, "<label class=\"form-check-label\" for=\"rd1__" + columnId + "\">True</label>");
                     builder.CloseElement();
 
                     builder.OpenElement(37, "div");
@@ -158,12 +158,12 @@ namespace CalbeNex.Grid
                     builder.OpenElement(39, "input");
                     builder.AddAttribute(40, "class", "form-check-input");
                     builder.AddAttribute(41, "type", "radio");
-                    builder.AddAttribute(42, "name", "inlineRadioOptions");
-                    builder.AddAttribute(43, "id", "inlineRadio2");
+                    builder.AddAttribute(42, "name", "rd_" + columnId);
+                    builder.AddAttribute(43, "id", "rd2__" + columnId);
                     builder.AddAttribute(44, "checked", boolval == 0);
                     builder.AddAttribute(45, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, () => { boolval = 0; }));
                     builder.CloseElement();
-                    builder.AddMarkupContent(46, "<label class=\"form-check-label\" for=\"inlineRadio2\">False</label>");
+                    builder.AddMarkupContent(46, "<label class=\"form-check-label\" for=\"rd2__" + columnId + "\">False</label>");
                     builder.CloseElement();
 
                     builder.CloseElement();
@@ -221,6 +221,7 @@ namespace CalbeNex.Grid
 
         void ClickFilter()
         {
+            if (PropertyInfo?.ColumnDataType == ColumnDataType.Bool) { filterWord = boolval == null ? "" : boolval == 0 ? "false" : "true"; }
             if (this.Grid!.IsLocalSource)
             {
                 if (filterWord.Trim().Length <= 0)
@@ -241,7 +242,6 @@ namespace CalbeNex.Grid
             }
             else
             {
-                if (PropertyInfo?.ColumnDataType == ColumnDataType.Bool) { filterWord = boolval == null ? "" : boolval == 0 ? "false" : "true"; }
                 string s = "";
                 if (filterWord.Trim().Length > 0)
                 {

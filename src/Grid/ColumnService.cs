@@ -8,6 +8,10 @@ namespace CalbeNex.Grid
     {
         public static void SetFilter(Column column)
         {
+            if (column.PropertyInfo?.ColumnDataType == ColumnDataType.Bool)
+            {
+                column._FilterWord = column._FilterBoolVal == null ? "" : column._FilterBoolVal == 0 ? "false" : "true";
+            }
             if (column.Grid.IsLocalSource)
             {
                 if (column._FilterWord.Trim().Length <= 0)
@@ -32,10 +36,6 @@ namespace CalbeNex.Grid
             }
             else
             {
-                if (column.PropertyInfo?.ColumnDataType == ColumnDataType.Bool)
-                {
-                    column._FilterWord = column._FilterBoolVal == null ? "" : column._FilterBoolVal == 0 ? "false" : "true";
-                }
                 var wFilterPhrase = "";
                 if (column._FilterWord.Trim().Length > 0)
                 {
