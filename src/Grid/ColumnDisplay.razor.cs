@@ -17,7 +17,7 @@ namespace CalbeNex.Grid
                 var result = "";
                 switch (Item.Alignment)
                 {
-                    case ColumnAlignment.Left:
+                    case ColumnAlignment.Center:
                     case ColumnAlignment.Right:
                         result = "text-center";
                         break;
