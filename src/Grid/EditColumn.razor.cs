@@ -95,8 +95,11 @@ namespace CalbeNex.Grid
         }
         void CallAfterSetValue(string param)
         {
+            var pm = JsonSerializer.Deserialize<JsonObject>(param)!;
+            // Every editor hears each drop; only the one whose list was dropped on takes its ids.
+            if (pm["id"]!.ToString() != Id + "-to") return;
             touched = true;
-            sortedList = JsonSerializer.Deserialize<JsonArray>(param)?.Select(x => x?.ToString() ?? "").Where(x => x.Length > 0).ToList() ?? [];
+            sortedList = pm["value"]!.AsArray().Select(x => x?.ToString() ?? "").Where(x => x.Length > 0).ToList();
         }
 
         bool touched = false;

@@ -31,7 +31,7 @@ function registerPopStateEvent() {
 }
 
 // Items of the two lists can be dragged between and within them; after a drop the ids in the
-// "to" list, in order, go to .NET as a JSON array.
+// "to" list, in order, go to .NET as a JSON array with that list's id.
 function ConfigDragAndDrop(fromId, toId) {
     var lists = [document.getElementById(fromId), document.getElementById(toId)];
     var dragged = null;
@@ -55,7 +55,7 @@ function ConfigDragAndDrop(fromId, toId) {
             }
             dragged = null;
             var ids = Array.from(lists[1].children, function (li) { return li.id; });
-            DotNet.invokeMethodAsync('CalbeNex', 'AfterSortableDropValue', JSON.stringify(ids));
+            DotNet.invokeMethodAsync('CalbeNex', 'AfterSortableDropValue', JSON.stringify({ id: toId, value: ids }));
         });
     });
 }
