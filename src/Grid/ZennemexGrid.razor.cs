@@ -267,7 +267,7 @@ namespace CalbeNex.Grid
                 case ColumnDataType.DateTimeWithoutSecond:
                     if (DateTime.TryParse(retVal, out DateTime dataTimeWithouSecond))
                     {
-                        return dataTimeWithouSecond.ToString((column.FormatMask.Length > 0 ? column.FormatMask : "hh:mm tt"));
+                        return dataTimeWithouSecond.ToString((column.FormatMask.Length > 0 ? column.FormatMask : "dd-MMM-yyyy hh:mm tt"));
                     }
                     break;
                 case ColumnDataType.Date:
