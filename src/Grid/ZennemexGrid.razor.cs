@@ -212,6 +212,7 @@ namespace CalbeNex.Grid
             bool isChecked = (bool)checkedValue;
             if (item == null)
             {
+                checkedList.Clear();
                 for (var i = 0; i < DataSource.Count; i++)
                 {
                     if (ShowHideCheckBoxCondition == null || ShowHideCheckBoxCondition(DataSource[i]))
@@ -241,7 +242,7 @@ namespace CalbeNex.Grid
                     checkedList[index] = isChecked;
                 }
 
-                if (checkedList.Count != DataSource.Count || checkedList.Any(x => !x.Value))
+                if (checkedList.Count != DataSource.Count(x => ShowHideCheckBoxCondition == null || ShowHideCheckBoxCondition(x)) || checkedList.Any(x => !x.Value))
                 {
                     jsRuntime.InvokeVoidAsync("eval", "$('#chk_" + Id + "_a').prop('checked', false)");
                 }
