@@ -40,7 +40,7 @@ public abstract class ZennemexInlineFormBase<TC> : ZennemexFormBase<TC, TC> wher
         // Lets registered child inputs react before validation; with no subscriber nothing runs.
         zennemexValidationTriggerService.TriggerChildFunction(item);
 
-        if (!Validator.TryValidateObject(item, new ValidationContext(item), new List<ValidationResult>()))
+        if (!Validator.TryValidateObject(item, new ValidationContext(item), new List<ValidationResult>(), true))
             return;
 
         var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
