@@ -189,6 +189,7 @@ public abstract class ZennemexFormBase<T, IT> : ComponentBase, IDisposable where
         }
         catch (Exception ex)
         {
+            isGridLoading = false;
             notificationService.ShowError(ExceptionHandler.GetMessage(ex));
             // The error is shown and then rethrown, so callers still see the failure.
             throw;
