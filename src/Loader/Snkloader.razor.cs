@@ -8,7 +8,7 @@ namespace CalbeNex.Loader
     /// <summary>
     /// Represents a loader component that shows a spinner with an overlay while loading requests are pending.
     /// </summary>
-    public class ZennemexLoader : ComponentBase
+    public class ZennemexLoader : ComponentBase, IDisposable
     {
         #region Declarations
 
@@ -62,8 +62,8 @@ namespace CalbeNex.Loader
         /// </summary>
         protected override void OnInitialized()
         {
-            // Handlers are added on every initialization and never removed here, so the service
-            // keeps a reference to this component.
+            // Handlers are added on every initialization and removed in Dispose, so the service
+            // keeps no reference to a removed component.
             loadingService.OnShow += ShowSpinner;
             loadingService.OnHide += HideSpinner;
         }
@@ -89,6 +89,15 @@ namespace CalbeNex.Loader
             // after one increment.
             loaderCount = loaderCount < 0 ? 0 : loaderCount;
             InvokeAsync(StateHasChanged);
+        }
+
+        /// <summary>
+        /// Unsubscribes from the loading service notifications.
+        /// </summary>
+        public void Dispose()
+        {
+            loadingService.OnShow -= ShowSpinner;
+            loadingService.OnHide -= HideSpinner;
         }
         #endregion
     }
