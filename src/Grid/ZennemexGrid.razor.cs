@@ -212,6 +212,7 @@ namespace CalbeNex.Grid
             bool isChecked = (bool)checkedValue;
             if (item == null)
             {
+                checkedList.Clear();
                 for (var i = 0; i < DataSource.Count; i++)
                 {
                     if (ShowHideCheckBoxCondition == null || ShowHideCheckBoxCondition(DataSource[i]))
@@ -241,7 +242,7 @@ namespace CalbeNex.Grid
                     checkedList[index] = isChecked;
                 }
 
-                if (checkedList.Count != DataSource.Count || checkedList.Any(x => !x.Value))
+                if (checkedList.Count != DataSource.Count(x => ShowHideCheckBoxCondition == null || ShowHideCheckBoxCondition(x)) || checkedList.Any(x => !x.Value))
                 {
                     jsRuntime.InvokeVoidAsync("eval", "$('#chk_" + Id + "_a').prop('checked', false)");
                 }
@@ -267,7 +268,7 @@ namespace CalbeNex.Grid
                 case ColumnDataType.DateTimeWithoutSecond:
                     if (DateTime.TryParse(retVal, out DateTime dataTimeWithouSecond))
                     {
-                        return dataTimeWithouSecond.ToString((column.FormatMask.Length > 0 ? column.FormatMask : "hh:mm tt"));
+                        return dataTimeWithouSecond.ToString((column.FormatMask.Length > 0 ? column.FormatMask : "dd-MMM-yyyy hh:mm tt"));
                     }
                     break;
                 case ColumnDataType.Date:
