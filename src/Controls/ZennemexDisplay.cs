@@ -15,94 +15,94 @@ namespace CalbeNex.Controls;
 
 public class ZennemexDisplay<TItem> : InputBase<TItem>
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "form-control-wrapper");
-        __builder.AddAttribute(2, "b-zrm6a0v0ct");
-        __builder.OpenElement(3, "div");
-        __builder.AddAttribute(4, "class", "pos-rel");
-        __builder.AddAttribute(5, "b-zrm6a0v0ct");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "form-control-wrapper");
+        builder.AddAttribute(2, "b-zrm6a0v0ct");
+        builder.OpenElement(3, "div");
+        builder.AddAttribute(4, "class", "pos-rel");
+        builder.AddAttribute(5, "b-zrm6a0v0ct");
         // A non-null RawValue is shown as given. It takes precedence over the bound value, so
         // DataSource and Format are not applied to it.
         if (RawValue!=null)
         {
             if (ShowInMultiline)
             {
-                __builder.OpenElement(6, "textarea");
-                __builder.AddAttribute(42, "id", Id);
-                __builder.AddAttribute(7, "readonly");
-                __builder.AddAttribute(8, "class", cssClass);
-                __builder.AddAttribute(9, "disabled", IsDisabled);
-                __builder.AddAttribute(10, "value", BindConverter.FormatValue(RawValue));
-                __builder.AddAttribute(11, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => RawValue = __value, RawValue));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.AddAttribute(12, "b-zrm6a0v0ct");
-                __builder.CloseElement();
+                builder.OpenElement(6, "textarea");
+                builder.AddAttribute(42, "id", Id);
+                builder.AddAttribute(7, "readonly");
+                builder.AddAttribute(8, "class", cssClass);
+                builder.AddAttribute(9, "disabled", IsDisabled);
+                builder.AddAttribute(10, "value", BindConverter.FormatValue(RawValue));
+                builder.AddAttribute(11, "onchange", EventCallback.Factory.CreateBinder<string>(this, value => RawValue = value, RawValue));
+                builder.SetUpdatesAttributeName("value");
+                builder.AddAttribute(12, "b-zrm6a0v0ct");
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenElement(13, "input");
-                __builder.AddAttribute(43, "id", Id);
-                __builder.AddAttribute(14, "readonly");
-                __builder.AddAttribute(15, "class", cssClass);
-                __builder.AddAttribute(16, "disabled", IsDisabled);
-                __builder.AddAttribute(17, "value", BindConverter.FormatValue(RawValue));
-                __builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => RawValue = __value, RawValue));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.AddAttribute(19, "b-zrm6a0v0ct");
-                __builder.CloseElement();
+                builder.OpenElement(13, "input");
+                builder.AddAttribute(43, "id", Id);
+                builder.AddAttribute(14, "readonly");
+                builder.AddAttribute(15, "class", cssClass);
+                builder.AddAttribute(16, "disabled", IsDisabled);
+                builder.AddAttribute(17, "value", BindConverter.FormatValue(RawValue));
+                builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder<string>(this, value => RawValue = value, RawValue));
+                builder.SetUpdatesAttributeName("value");
+                builder.AddAttribute(19, "b-zrm6a0v0ct");
+                builder.CloseElement();
             }
         }
         else
         {
-            __builder.OpenElement(20, "input");
-            __builder.AddAttribute(44, "id", Id);
-            __builder.AddAttribute(21, "readonly");
-            __builder.AddAttribute(22, "class", cssClass);
-            __builder.AddAttribute(23, "disabled", IsDisabled);
-            __builder.AddAttribute(24, "step", "any");
-            __builder.AddAttribute(25, "value", BindConverter.FormatValue(CurrentValueAsString));
-            __builder.AddAttribute(26, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => CurrentValueAsString = __value, CurrentValueAsString));
-            __builder.SetUpdatesAttributeName("value");
-            __builder.AddAttribute(27, "b-zrm6a0v0ct");
-            __builder.CloseElement();
+            builder.OpenElement(20, "input");
+            builder.AddAttribute(44, "id", Id);
+            builder.AddAttribute(21, "readonly");
+            builder.AddAttribute(22, "class", cssClass);
+            builder.AddAttribute(23, "disabled", IsDisabled);
+            builder.AddAttribute(24, "step", "any");
+            builder.AddAttribute(25, "value", BindConverter.FormatValue(CurrentValueAsString));
+            builder.AddAttribute(26, "onchange", EventCallback.Factory.CreateBinder<string>(this, value => CurrentValueAsString = value, CurrentValueAsString));
+            builder.SetUpdatesAttributeName("value");
+            builder.AddAttribute(27, "b-zrm6a0v0ct");
+            builder.CloseElement();
         }
         // The label is rendered inside the pos-rel div, after the input, and only when it has a
         // caption and is not hidden.
         if (!string.IsNullOrWhiteSpace(LabelCaption) && !HideLabel)
         {
-            __builder.OpenElement(28, "label");
-            __builder.AddAttribute(29, "class", "form-control-label");
-            __builder.AddAttribute(30, "for", Id);
-            __builder.AddAttribute(31, "b-zrm6a0v0ct");
-            __builder.AddContent(32, LabelCaption);
-            __builder.CloseElement();
+            builder.OpenElement(28, "label");
+            builder.AddAttribute(29, "class", "form-control-label");
+            builder.AddAttribute(30, "for", Id);
+            builder.AddAttribute(31, "b-zrm6a0v0ct");
+            builder.AddContent(32, LabelCaption);
+            builder.CloseElement();
         }
         // This closes the pos-rel div. The validation block below sits outside it but inside the
         // outer wrapper.
-        __builder.CloseElement();
+        builder.CloseElement();
         if (ValidationFor != null)
         {
-            __builder.OpenElement(33, "div");
-            __builder.AddAttribute(34, "class", "pos-rel");
-            __builder.AddAttribute(35, "b-zrm6a0v0ct");
-            __builder.OpenElement(36, "div");
+            builder.OpenElement(33, "div");
+            builder.AddAttribute(34, "class", "pos-rel");
+            builder.AddAttribute(35, "b-zrm6a0v0ct");
+            builder.OpenElement(36, "div");
             // Without HideErrorSpace, the message is absolutely positioned so it does not push the
             // layout down.
-            __builder.AddAttribute(37, "class", "invalid-feedback  " + ((!HideErrorSpace) ? "pos-abs" : ""));
-            __builder.AddAttribute(38, "b-zrm6a0v0ct");
-            __builder.OpenComponent<ValidationMessage<TItem>>(39);
-            __builder.AddAttribute(40, "For", ValidationFor);
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddAttribute(37, "class", "invalid-feedback  " + ((!HideErrorSpace) ? "pos-abs" : ""));
+            builder.AddAttribute(38, "b-zrm6a0v0ct");
+            builder.OpenComponent<ValidationMessage<TItem>>(39);
+            builder.AddAttribute(40, "For", ValidationFor);
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
         }
         // This closes the outer form-control-wrapper div. The spacer below is a sibling of it.
-        __builder.CloseElement();
+        builder.CloseElement();
         if (!HideBottomSpace)
         {
-            __builder.AddMarkupContent(41, "<div class=\"py-3\" b-zrm6a0v0ct></div>");
+            builder.AddMarkupContent(41, "<div class=\"py-3\" b-zrm6a0v0ct></div>");
         }
     }
     [Parameter]
