@@ -19,8 +19,8 @@ namespace CalbeNex.Controls
 {
     #region code
     #region code Blazor
-        #region code Blazor TextBox
-            #region code Blazor TextBox 2024-10-29
+        #region code Blazor TreeView
+            #region code Blazor TreeView 2024-10-29
                 #region TreeNode component
                 /*
                 TreeNode 재귀 처리를 위한 별도 컴포넌트 
@@ -198,7 +198,7 @@ namespace CalbeNex.Controls
         }
     }
                 #endregion TreeNode component
-            #endregion code Blazor TextBox 2024-10-29
+            #endregion code Blazor TreeView 2024-10-29
             #region code Blazor zennemex-treeview 2024-11-05
     public class ZennemexTreeView : InputBase<TreeNode>
     {
@@ -312,7 +312,7 @@ namespace CalbeNex.Controls
         }
     }
             #endregion code Blazor zennemex-treeview 2024-11-05
-        #endregion code Blazor TextBox
+        #endregion code Blazor TreeView
     #endregion code Blazor
     #endregion code
 }
