@@ -145,11 +145,11 @@ namespace CalbeNex.Controls
             var parent = Value?.FindParentNode(nodeid);
             if (parent is not null)
             {
-                var notId = parent.Children.Where(x => x.Id != nodeid);
+                var siblings = parent.Children.Where(x => x.Id != nodeid);
 
-                foreach (var not in notId)
+                foreach (var sibling in siblings)
                 {
-                    Value?.SetIsSelected(not.Id, false);
+                    Value?.SetIsSelected(sibling.Id, false);
                 }
 
             }
