@@ -132,10 +132,9 @@ namespace CalbeNex.Controls
         {
             ValueChanged.InvokeAsync(Value);
             EditContext.NotifyFieldChanged(FieldIdentifier);
-            TreeNode? p = Value;
-            if (p is not null)
+            if (Value is not null)
             {
-                TreeViewService.SetParentCheckState(p);
+                TreeViewService.SetParentCheckState(Value);
             }
 
         }
