@@ -268,8 +268,8 @@ namespace CalbeNex.Controls
                 {
                     // For a nullable TItem such as int?, Convert.ChangeType needs the underlying
                     // type, because it cannot target Nullable<T> directly.
-                    Type nt = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
-                    result = (TItem)Convert.ChangeType(value, nt);
+                    Type targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+                    result = (TItem)Convert.ChangeType(value, targetType);
                 }
             }
             catch
@@ -285,10 +285,10 @@ namespace CalbeNex.Controls
         {
             // Unwraps Nullable<T> for the same reason as in TryParseValueFromString. A null Value
             // is assigned as is, which clears the bound value.
-            Type nt = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+            Type targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
 
             if (item.Value != null)
-                CurrentValue = (TItem)Convert.ChangeType(item.Value, nt);
+                CurrentValue = (TItem)Convert.ChangeType(item.Value, targetType);
             else
                 CurrentValue = item.Value;
 
