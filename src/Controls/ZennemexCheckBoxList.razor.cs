@@ -63,8 +63,8 @@ namespace CalbeNex.Controls
             if(Label != null && Label.Length > 0)
                 return Label;
 
-            var type = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName);
-            var atr = type?.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>(true);
+            var property = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName);
+            var atr = property?.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>(true);
             
             if (atr == null) return "";
 
