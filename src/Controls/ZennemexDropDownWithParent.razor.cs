@@ -104,8 +104,8 @@ namespace CalbeNex.Controls
                 {
                     // Nullable value types are converted through their underlying type, because
                     // Convert.ChangeType cannot target Nullable<T> directly.
-                    var xx = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
-                    result = (TItem)Convert.ChangeType(value, xx);
+                    var type = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+                    result = (TItem)Convert.ChangeType(value, type);
                 }
             }
             catch (Exception)
@@ -118,9 +118,9 @@ namespace CalbeNex.Controls
 
         protected void ClickItem(ValueTextParent item, ValueText inneritem)
         {
-            var xx = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+            var type = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
             if (inneritem.Value is not null)
-                CurrentValue = (TItem)Convert.ChangeType(inneritem.Value, xx);
+                CurrentValue = (TItem)Convert.ChangeType(inneritem.Value, type);
             else
                 CurrentValue = (TItem)inneritem.Value!;
         }
