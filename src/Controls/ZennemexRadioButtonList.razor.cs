@@ -89,7 +89,7 @@ namespace CalbeNex.Controls
 
         private void OnValueChanged(ChangeEventArgs e)
         {
-            var type0 = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+            var type = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
             if( e.Value != null )
             { 
                 // The radio's string value is converted back to TItem (an enum by name) before it
@@ -97,7 +97,7 @@ namespace CalbeNex.Controls
                 // convert becomes default(TItem), as in TryParseValueFromString.
                 try
                 {
-                    CurrentValue = (TItem)(type0.IsEnum ? Enum.Parse(type0, e.Value.ToString()!) : Convert.ChangeType(e.Value, type0));
+                    CurrentValue = (TItem)(type.IsEnum ? Enum.Parse(type, e.Value.ToString()!) : Convert.ChangeType(e.Value, type));
                 }
                 catch (Exception)
                 {
