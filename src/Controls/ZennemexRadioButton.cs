@@ -205,12 +205,12 @@ namespace CalbeNex.Controls
         private void OnValueChanged(ChangeEventArgs e)
         {
             // The event value is the option's "value" attribute, either "true" or "false".
-            bool boo = Convert.ToBoolean(e.Value);
+            bool newValue = Convert.ToBoolean(e.Value);
             // Nothing happens when the checked option is clicked again.
-            if (boo != this.CurrentValue)
+            if (newValue != this.CurrentValue)
             {
                 // Setting CurrentValue raises ValueChanged.
-                this.CurrentValue = boo;
+                this.CurrentValue = newValue;
             }
         }
     }
