@@ -62,8 +62,7 @@ namespace CalbeNex.Controls
                   (this.FieldIdentifier.Model
                         .GetType()
                         .GetProperty(this.FieldIdentifier.FieldName)
-                        ?.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>(true)
-                    ?? null)
+                        ?.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>(true))
                     ?.Name
                  ?? "";
             }
