@@ -149,29 +149,29 @@ namespace CalbeNex.Controls
             // argument.
             if (typeof(TItem) == typeof(DateTime) || typeof(TItem) == typeof(DateTime?))
             {
-                var se = "";
+                var formatted = "";
                 switch (Type)
                 {
                     case "date":
                         {
                             var dt = (CurrentValue as DateTime?) ?? DateTime.MinValue;
-                            se = dt.ToString("yyyy-MM-dd");
+                            formatted = dt.ToString("yyyy-MM-dd");
                         }
                         break;
                     case "datetime" or "datetime-local":
                         {
                             var dt = (CurrentValue as DateTime?) ?? DateTime.MinValue;
-                            se = dt.ToString("yyyy-MM-dd HH:mm");
+                            formatted = dt.ToString("yyyy-MM-dd HH:mm");
                         }
                         break;
                     case "month":
                         {
                             var dt = (CurrentValue as DateTime?) ?? DateTime.MinValue;
-                            se = dt.ToString("yyyy-MM");
+                            formatted = dt.ToString("yyyy-MM");
                         }
                         break;
                 }
-                return se;
+                return formatted;
             }
 
             return value.ToString();
