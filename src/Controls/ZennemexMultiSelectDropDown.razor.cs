@@ -272,8 +272,8 @@ namespace CalbeNex.Controls
             // The "All" entry is only honoured when TItem is int, since -1 is the reserved value
             // that stands for every entry; for other item types the block below is skipped
             // entirely.
-            var valueFilter = typeof(TItem) != typeof(int) ? null : DataSource.Find(x => x.Value == -1);
-            if (valueFilter != null)
+            var allOption = typeof(TItem) != typeof(int) ? null : DataSource.Find(x => x.Value == -1);
+            if (allOption != null)
             {
                 if (item.Value == -1)
                 {
@@ -289,10 +289,10 @@ namespace CalbeNex.Controls
                     var uncheckedCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
                     if (uncheckedCount > 0)
                     {
-                        valueFilter.Checked = false;
+                        allOption.Checked = false;
                         // Any unchecked real entry means "All" no longer holds, so its flag and
                         // its -1 are dropped.
-                        CurrentValue.Remove(valueFilter.Value);
+                        CurrentValue.Remove(allOption.Value);
                     }
                     else if (uncheckedCount == 0)
                     {
@@ -301,8 +301,8 @@ namespace CalbeNex.Controls
                         // being added afterwards.
                         CurrentValue = new List<TItem>();
                         isOverride = true;
-                        valueFilter.Checked = true;
-                        CurrentValue.Add(valueFilter.Value);
+                        allOption.Checked = true;
+                        CurrentValue.Add(allOption.Value);
                     }
                 }
             }
