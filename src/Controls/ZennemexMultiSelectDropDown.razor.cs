@@ -326,21 +326,21 @@ namespace CalbeNex.Controls
         /// </summary>
         RenderFragment SelectedItems(string text, Action action)
         {
-            return builder2 =>
+            return builder =>
             {
-                builder2.OpenElement(52, "div");
-                builder2.AddAttribute(53, "class", "d-flex border rounded p-2 m-1");
-                builder2.OpenElement(54, "div");
-                builder2.AddContent(55, text);
-                builder2.CloseElement();
-                builder2.OpenElement(56, "div");
-                builder2.AddAttribute(57, "class", "ps-2");
-                builder2.OpenElement(58, "i");
-                builder2.AddAttribute(59, "class", "fa fa-times cursor-pointer multiselectremove");
-                builder2.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, action));
-                builder2.CloseElement();
-                builder2.CloseElement();
-                builder2.CloseElement();
+                builder.OpenElement(52, "div");
+                builder.AddAttribute(53, "class", "d-flex border rounded p-2 m-1");
+                builder.OpenElement(54, "div");
+                builder.AddContent(55, text);
+                builder.CloseElement();
+                builder.OpenElement(56, "div");
+                builder.AddAttribute(57, "class", "ps-2");
+                builder.OpenElement(58, "i");
+                builder.AddAttribute(59, "class", "fa fa-times cursor-pointer multiselectremove");
+                builder.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, action));
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             };
         }
 
