@@ -71,8 +71,8 @@ namespace CalbeNex.Controls
 
                 // Without an explicit Label, the caption falls back to the [Display] Name on the
                 // bound model property, or empty if there is none.
-                var t = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName)?.GetCustomAttribute<DisplayAttribute>(true);
-                return t?.Name ?? "";
+                var display = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName)?.GetCustomAttribute<DisplayAttribute>(true);
+                return display?.Name ?? "";
             }
         }
 
