@@ -278,14 +278,14 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                         fileName: file.Name);
                     dofilesupload = true;
                 }
-                catch (Exception exe)
+                catch (Exception ex)
                 {
                     uploadResults.Add(new UploadResult
                     {
                         FileName = file.Name,
                         Uploaded = false,
                         ErrorCode = 6,
-                        ErrorMessage = $"{file.Name} not uploaded (Err: 6): {exe.Message}"
+                        ErrorMessage = $"{file.Name} not uploaded (Err: 6): {ex.Message}"
                     });
                 }
             }
