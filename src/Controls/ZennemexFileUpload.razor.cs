@@ -525,20 +525,20 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                     builder.CloseElement();
                 }
 
-                foreach (UploadResult s in errorList)
+                foreach (UploadResult error in errorList)
                 {
                     builder.OpenElement(101, "tr");
                     builder.OpenElement(102, "td");
                     builder.AddAttribute(103, "class", "text-center align-middle");
                     builder.OpenElement(104, "div");
                     builder.AddAttribute(105, "class", "text-center");
-                    builder.AddContent(106, s.FileName);
+                    builder.AddContent(106, error.FileName);
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.OpenElement(107, "td");
                     builder.OpenElement(108, "div");
                     builder.AddAttribute(109, "class", "text-center text-danger break-word");
-                    builder.AddContent(110, s.ErrorMessage);
+                    builder.AddContent(110, error.ErrorMessage);
                     builder.CloseElement();
                     builder.CloseElement();
                     // Empty cells keep error rows aligned with the optional order number and
