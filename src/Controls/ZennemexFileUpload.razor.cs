@@ -295,8 +295,8 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
         if (dofilesupload)
         {
             errorList = new List<UploadResult>();
-            var resultList = await Http.PostAsync<FileUploadResult>("api/upload/uploadfiles", content, true);
-            var result = resultList.Result?.Result;
+            var response = await Http.PostAsync<FileUploadResult>("api/upload/uploadfiles", content, true);
+            var result = response.Result?.Result;
             result?.ForEach(x =>
             {
                 // Previews depend on IsImage, which is computed here from the stored name's
@@ -586,8 +586,8 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
             // Earlier error rows are cleared before the upload. Single-file mode is not applied to
             // camera photos, so each photo is appended.
             errorList = new List<UploadResult>();
-            var resultList = await Http.PostAsync<FileUploadResult>("api/upload/uploadcamerapicture", param, true);
-            var result = resultList.Result.Result;
+            var response = await Http.PostAsync<FileUploadResult>("api/upload/uploadcamerapicture", param, true);
+            var result = response.Result.Result;
             result?.ForEach(x =>
             {
                 x.IsImage = imgextlist.Contains(x.FileName.Split('.').Last().ToLower());
