@@ -278,14 +278,14 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                         fileName: file.Name);
                     dofilesupload = true;
                 }
-                catch (Exception exe)
+                catch (Exception ex)
                 {
                     uploadResults.Add(new UploadResult
                     {
                         FileName = file.Name,
                         Uploaded = false,
                         ErrorCode = 6,
-                        ErrorMessage = $"{file.Name} not uploaded (Err: 6): {exe.Message}"
+                        ErrorMessage = $"{file.Name} not uploaded (Err: 6): {ex.Message}"
                     });
                 }
             }
@@ -295,8 +295,8 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
         if (dofilesupload)
         {
             errorList = new List<UploadResult>();
-            var resultList = await Http.PostAsync<FileUploadResult>("api/upload/uploadfiles", content, true);
-            var result = resultList.Result?.Result;
+            var response = await Http.PostAsync<FileUploadResult>("api/upload/uploadfiles", content, true);
+            var result = response.Result?.Result;
             result?.ForEach(x =>
             {
                 // Previews depend on IsImage, which is computed here from the stored name's
@@ -525,20 +525,20 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
                     builder.CloseElement();
                 }
 
-                foreach (UploadResult s in errorList)
+                foreach (UploadResult error in errorList)
                 {
                     builder.OpenElement(101, "tr");
                     builder.OpenElement(102, "td");
                     builder.AddAttribute(103, "class", "text-center align-middle");
                     builder.OpenElement(104, "div");
                     builder.AddAttribute(105, "class", "text-center");
-                    builder.AddContent(106, s.FileName);
+                    builder.AddContent(106, error.FileName);
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.OpenElement(107, "td");
                     builder.OpenElement(108, "div");
                     builder.AddAttribute(109, "class", "text-center text-danger break-word");
-                    builder.AddContent(110, s.ErrorMessage);
+                    builder.AddContent(110, error.ErrorMessage);
                     builder.CloseElement();
                     builder.CloseElement();
                     // Empty cells keep error rows aligned with the optional order number and
@@ -586,8 +586,8 @@ public class ZennemexFileUpload : InputBase<List<UploadResult>>
             // Earlier error rows are cleared before the upload. Single-file mode is not applied to
             // camera photos, so each photo is appended.
             errorList = new List<UploadResult>();
-            var resultList = await Http.PostAsync<FileUploadResult>("api/upload/uploadcamerapicture", param, true);
-            var result = resultList.Result.Result;
+            var response = await Http.PostAsync<FileUploadResult>("api/upload/uploadcamerapicture", param, true);
+            var result = response.Result.Result;
             result?.ForEach(x =>
             {
                 x.IsImage = imgextlist.Contains(x.FileName.Split('.').Last().ToLower());

@@ -71,8 +71,8 @@ namespace CalbeNex.Controls
 
                 // Without an explicit Label, the caption falls back to the [Display] Name on the
                 // bound model property, or empty if there is none.
-                var t = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName)?.GetCustomAttribute<DisplayAttribute>(true);
-                return t?.Name ?? "";
+                var display = FieldIdentifier.Model.GetType().GetProperty(FieldIdentifier.FieldName)?.GetCustomAttribute<DisplayAttribute>(true);
+                return display?.Name ?? "";
             }
         }
 
@@ -272,8 +272,8 @@ namespace CalbeNex.Controls
             // The "All" entry is only honoured when TItem is int, since -1 is the reserved value
             // that stands for every entry; for other item types the block below is skipped
             // entirely.
-            var valueFilter = typeof(TItem) != typeof(int) ? null : DataSource.Find(x => x.Value == -1);
-            if (valueFilter != null)
+            var allOption = typeof(TItem) != typeof(int) ? null : DataSource.Find(x => x.Value == -1);
+            if (allOption != null)
             {
                 if (item.Value == -1)
                 {
@@ -289,10 +289,10 @@ namespace CalbeNex.Controls
                     var uncheckedCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
                     if (uncheckedCount > 0)
                     {
-                        valueFilter.Checked = false;
+                        allOption.Checked = false;
                         // Any unchecked real entry means "All" no longer holds, so its flag and
                         // its -1 are dropped.
-                        CurrentValue.Remove(valueFilter.Value);
+                        CurrentValue.Remove(allOption.Value);
                     }
                     else if (uncheckedCount == 0)
                     {
@@ -301,8 +301,8 @@ namespace CalbeNex.Controls
                         // being added afterwards.
                         CurrentValue = new List<TItem>();
                         isOverride = true;
-                        valueFilter.Checked = true;
-                        CurrentValue.Add(valueFilter.Value);
+                        allOption.Checked = true;
+                        CurrentValue.Add(allOption.Value);
                     }
                 }
             }
@@ -326,21 +326,21 @@ namespace CalbeNex.Controls
         /// </summary>
         RenderFragment SelectedItems(string text, Action action)
         {
-            return builder2 =>
+            return builder =>
             {
-                builder2.OpenElement(52, "div");
-                builder2.AddAttribute(53, "class", "d-flex border rounded p-2 m-1");
-                builder2.OpenElement(54, "div");
-                builder2.AddContent(55, text);
-                builder2.CloseElement();
-                builder2.OpenElement(56, "div");
-                builder2.AddAttribute(57, "class", "ps-2");
-                builder2.OpenElement(58, "i");
-                builder2.AddAttribute(59, "class", "fa fa-times cursor-pointer multiselectremove");
-                builder2.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, action));
-                builder2.CloseElement();
-                builder2.CloseElement();
-                builder2.CloseElement();
+                builder.OpenElement(52, "div");
+                builder.AddAttribute(53, "class", "d-flex border rounded p-2 m-1");
+                builder.OpenElement(54, "div");
+                builder.AddContent(55, text);
+                builder.CloseElement();
+                builder.OpenElement(56, "div");
+                builder.AddAttribute(57, "class", "ps-2");
+                builder.OpenElement(58, "i");
+                builder.AddAttribute(59, "class", "fa fa-times cursor-pointer multiselectremove");
+                builder.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, action));
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             };
         }
 
