@@ -18,10 +18,10 @@ public abstract class ZennemexInlineFormBase<TC> : ZennemexFormBase<TC, TC> wher
     {
         TC item = GenericHelper.InstanceOf<TC>();
         item.SetAdditionalData();
-        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        var additionalData = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
         // Marks the row as in edit mode; the new row goes to index 0 so it shows at the top of the
         // grid.
-        t["IsEdit"] = true;
+        additionalData["IsEdit"] = true;
         dataSource.Insert(0, item);
         OnEdit(item);
     }
@@ -29,8 +29,8 @@ public abstract class ZennemexInlineFormBase<TC> : ZennemexFormBase<TC, TC> wher
     protected void OnInlineEdit(TC item)
     {
         item.SetFromAdditionalData();
-        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
-        t["IsEdit"] = true;
+        var additionalData = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        additionalData["IsEdit"] = true;
 
         OnEdit(item);
     }
@@ -43,10 +43,10 @@ public abstract class ZennemexInlineFormBase<TC> : ZennemexFormBase<TC, TC> wher
         if (!Validator.TryValidateObject(item, new ValidationContext(item), new List<ValidationResult>(), true))
             return;
 
-        var t = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
+        var additionalData = item.GetType().GetProperty("AdditionalData")?.GetValue(item) as JsonObject;
         // Edit mode is left only after the item passes validation, so an invalid row stays
         // editable.
-        t["IsEdit"] = false;
+        additionalData["IsEdit"] = false;
 
         model = item;
         var param = PrepareForSave();
