@@ -210,11 +210,11 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
     {
         if (CurrentValue == null) { CurrentValue = new List<TItem>(); }
         item.Checked = !(item.Checked ?? false);
-        var allitem = false;
+        var collapsedToAll = false;
         // The "all" entry only exists when TItem is int. It is the data source entry whose Value
         // is -1; otherwise this stays null and the "all" logic is skipped.
-        var allitemvalue = typeof(TItem) == typeof(int)? DataSource.Find(x => x.Value == -1):null;
-        if (allitemvalue != null)
+        var allItem = typeof(TItem) == typeof(int)? DataSource.Find(x => x.Value == -1):null;
+        if (allItem != null)
         {
             if (item.Value == -1)
             {
@@ -227,25 +227,25 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
             {
                 // This counts non-"all" entries that are not checked (false, or still null). Zero
                 // means the selection is complete, so it collapses to the single "all" value.
-                int HasItemCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
-                if (HasItemCount > 0)
+                int uncheckedCount = DataSource.Count(x => x.Value != -1 && x.Checked != true);
+                if (uncheckedCount > 0)
                 {
-                    allitemvalue.Checked = false;
+                    allItem.Checked = false;
                     // Unchecking any regular entry also drops "all" from the selection.
-                    CurrentValue.Remove(allitemvalue.Value);
+                    CurrentValue.Remove(allItem.Value);
                 }
-                else if(HasItemCount == 0)
+                else if(uncheckedCount == 0)
                 {
                     CurrentValue = new List<TItem>();
-                    DataSource.ForEach(x => x.Checked = x == allitemvalue);
-                    allitem = true;
-                    CurrentValue.Add(allitemvalue.Value);
+                    DataSource.ForEach(x => x.Checked = x == allItem);
+                    collapsedToAll = true;
+                    CurrentValue.Add(allItem.Value);
                 }
             }
         }
         // When the selection has just collapsed to "all", the clicked item must not be added
         // separately. That would leave both "all" and the item in the list.
-        if (!allitem)
+        if (!collapsedToAll)
         {
             if (item.Checked == true)
             {
