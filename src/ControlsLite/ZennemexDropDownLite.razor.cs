@@ -148,7 +148,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
     protected void ClickItem(ValueText item)
     {
 
-        Type? ty = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+        Type? targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
 
         if (item.Value == null)
         {
@@ -156,7 +156,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
         }
         else
         {
-            CurrentValue = (TItem)Convert.ChangeType(item.Value, ty);
+            CurrentValue = (TItem)Convert.ChangeType(item.Value, targetType);
         }
         validateInput();
     }
