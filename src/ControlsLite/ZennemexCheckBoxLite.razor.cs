@@ -63,8 +63,7 @@ public partial class ZennemexCheckBoxLite : InputBase<bool>, IDisposable
 
         if (ValueExpression != null)
         {
-            var v = ValueExpression.Compile().Invoke();
-            CurrentValue = v;
+            CurrentValue = ValueExpression.Compile().Invoke();
         }
 
         zennemexValidationTriggerService?.RegisterChildFunction(ValidateInput);

@@ -104,8 +104,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
 
         if (ValueExpression != null)
         {
-            var v = ValueExpression.Compile().Invoke();
-            CurrentValue = v;
+            CurrentValue = ValueExpression.Compile().Invoke();
         }
 
 

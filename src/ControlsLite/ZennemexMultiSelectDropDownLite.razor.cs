@@ -177,8 +177,7 @@ public class ZennemexMultiSelectDropDownLite<TItem> : InputBase<List<TItem>>, ID
         {
             // The initial selection is read by evaluating the bound expression directly against
             // the model.
-            var t = ValueExpression.Compile().Invoke();
-            CurrentValue = t;
+            CurrentValue = ValueExpression.Compile().Invoke();
         }
         // Registration lets a form-wide trigger request validation of this field. It is undone in
         // Dispose.

@@ -120,8 +120,7 @@ public partial class ZennemexTextAreaLite<TItem> : InputBase<TItem>, IDisposable
         {
             // Reads the bound value once at start-up so the first render shows the model's current
             // value.
-            TItem newValue = ValueExpression.Compile()();
-            CurrentValue = newValue;
+            CurrentValue = ValueExpression.Compile()();
         }
 
         // Lets the service ask the control to re-check its field; the same delegate must be handed

@@ -115,8 +115,7 @@ public partial class ZennemexTextBoxLite<TItem> : InputBase<TItem>, IDisposable
         if (ValueExpression != null)
         {
             // Reads the bound value once so the first render shows the model's current value.
-            TItem newValue = ValueExpression.Compile()();
-            CurrentValue = newValue;
+            CurrentValue = ValueExpression.Compile()();
         }
 
         // Lets the service request re-validation; Dispose must remove the same delegate.
