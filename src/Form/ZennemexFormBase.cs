@@ -271,8 +271,8 @@ public abstract class ZennemexFormBase<T, IT> : ComponentBase, IDisposable where
         //Handle Embeded Object  
         if (e is null && prop.PropertyType.IsClass && !prop.PropertyType.FullName.StartsWith("System."))
         {
-            PropertyInfo[] _props = prop.PropertyType.GetProperties();
-            foreach (PropertyInfo p in _props)
+            PropertyInfo[] embeddedProperties = prop.PropertyType.GetProperties();
+            foreach (PropertyInfo p in embeddedProperties)
             {
                 await CallOnFieldChange(p, e is null ? null : e.FieldIdentifier.Model);
             }
