@@ -104,8 +104,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
 
         if (ValueExpression != null)
         {
-            var v = ValueExpression.Compile().Invoke();
-            CurrentValue = v;
+            CurrentValue = ValueExpression.Compile().Invoke();
         }
 
 
@@ -148,7 +147,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
     protected void ClickItem(ValueText item)
     {
 
-        Type? ty = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
+        Type? targetType = Nullable.GetUnderlyingType(typeof(TItem)) ?? typeof(TItem);
 
         if (item.Value == null)
         {
@@ -156,7 +155,7 @@ public partial class ZennemexDropDownLite<TItem> : InputBase<TItem>, IDisposable
         }
         else
         {
-            CurrentValue = (TItem)Convert.ChangeType(item.Value, ty);
+            CurrentValue = (TItem)Convert.ChangeType(item.Value, targetType);
         }
         validateInput();
     }
