@@ -76,11 +76,10 @@ namespace CalbeNex.Grid
         private List<Column> reOrderedColumns { get; set; } = new List<Column>();
         private List<Column> VisibleColumns()
         {
-            var reOrder = Columns.Where(x =>
+            return Columns.Where(x =>
                             ((!IsMobileView && !x.IsMobileTemplate) || (IsMobileView && x.IsMobileTemplate)) &&
                             (reOrderedColumns.Find(y => y.Id == x.Id)?.IsVisible ?? x.IsVisible))
             .OrderBy(x => x.OrderNo).ToList();
-            return reOrder;
         }
         private Dictionary<int, bool> checkedList = new Dictionary<int, bool>();
         public IEnumerable<object> FilterDataSource
@@ -146,8 +145,7 @@ namespace CalbeNex.Grid
                 GridParam.Order = (SortBy.Length > 0 && SortColumn.IndexOf("#") < 0 ? SortColumn + " " + (SortBy == "A" ? "asc" : "desc") : "");
                 await OnBindParamChange.InvokeAsync(GridParam);
             }
-            var rmd = new Random().Next(10000);
-            triggerSetPage = rmd;
+            triggerSetPage = new Random().Next(10000);
             StateHasChanged();
             ScrollToFirstRow();
             ResetCheckBoxSelection();
