@@ -95,7 +95,7 @@ namespace CalbeNex.Grid
                         var dataStr = GetPropertyValue(x,item.Key);
                         if (!dataStr.ToLower().Contains(item.Value.ToLower()))
                         {
-                            isMatchedAll = false; ;
+                            isMatchedAll = false;
                             break;
                         }
                     }
