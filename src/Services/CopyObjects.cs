@@ -41,20 +41,20 @@ namespace CalbeNex.Services
 
             foreach (var item in deserializedProduct)
             {
-                var addcm = JsonSerializer.Deserialize<Models.ValueText>(item.GetRawText(), new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-                if (addcm != null && addcm.Value?.GetType() == typeof(JsonElement))
+                var valueText = JsonSerializer.Deserialize<Models.ValueText>(item.GetRawText(), new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+                if (valueText != null && valueText.Value?.GetType() == typeof(JsonElement))
                 {
                     // After the round trip an object-typed Value arrives as a JsonElement, so it
                     // is turned back into valueType, which is int when none is given.
-                    addcm.Value = JsonSerializer.Deserialize(addcm.Value.GetRawText(), valueType);
+                    valueText.Value = JsonSerializer.Deserialize(valueText.Value.GetRawText(), valueType);
                 }
-                if (sourceType != null && addcm.Data is not null)
+                if (sourceType != null && valueText.Data is not null)
                 {
                     // Data is converted only when a sourceType is supplied; otherwise it stays a
                     // JsonElement. An item without Data keeps null.
-                    addcm.Data = JsonSerializer.Deserialize(addcm.Data.GetRawText(), sourceType);
+                    valueText.Data = JsonSerializer.Deserialize(valueText.Data.GetRawText(), sourceType);
                 }
-                retValue.Add(addcm);
+                retValue.Add(valueText);
             }
             return retValue;
         }
