@@ -217,11 +217,11 @@ namespace CalbeNex.Services
                 {
                     // Each node is re-parsed from its JSON text because a JsonNode that already
                     // has a parent cannot be added to a second object.
-                    var As2merge = item.Value == null ? null : JsonNode.Parse(item.Value.ToJsonString());
+                    var nodeCopy = item.Value == null ? null : JsonNode.Parse(item.Value.ToJsonString());
                     if (jsonObj.ContainsKey(item.Key))
-                        jsonObj[item.Key] = As2merge;
+                        jsonObj[item.Key] = nodeCopy;
                     else // add if not exist in jsonObj
-                        jsonObj.Add(item.Key, As2merge);
+                        jsonObj.Add(item.Key, nodeCopy);
                 }
                 // Set the resulting JSON object as the value of the destination property
                 destProp.SetValue(dest, JsonSerializer.Serialize(jsonObj));
