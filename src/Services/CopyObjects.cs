@@ -72,11 +72,11 @@ namespace CalbeNex.Services
             var destProperties = dest.GetType().GetProperties();
             // Properties are paired by exact name. Source properties with no match in the
             // destination are ignored.
-            var List = destProperties.Join(sourceProperties,
+            var propertyPairs = destProperties.Join(sourceProperties,
                         p => p.Name,  // Destination properties
                         s => s.Name,  // Source properties
                         (p, s) => new { destProp = p, sourceProp = s });
-            foreach (var prop in List)
+            foreach (var prop in propertyPairs)
             {
                 if (prop.destProp.CanWrite)
                 {
