@@ -16,30 +16,30 @@ namespace CalbeNex.Services
         /// </summary>
         public static T Clone<T>(this T item) where T : class
         {
-            var serializedProduct = JsonSerializer.Serialize(item);
-            var deserializedProduct = JsonSerializer.Deserialize<T>(serializedProduct);
-            return deserializedProduct;
+            var json = JsonSerializer.Serialize(item);
+            var copy = JsonSerializer.Deserialize<T>(json);
+            return copy;
         }
 
         public static List<T> Clone<T>(this List<T> list)
         {
             // Preserve keeps shared and cyclic references inside the list. Without it, a cycle
             // makes serialization throw.
-            var serializedProduct = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            var deserializedProduct = JsonSerializer.Deserialize<List<T>>(serializedProduct, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var json = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var copy = JsonSerializer.Deserialize<List<T>>(json, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
             // A JSON null result gives an empty list rather than null.
-            return deserializedProduct ?? [];
+            return copy ?? [];
         }
 
         public static List<Models.ValueText> CloneDataSource(this IEnumerable<Models.ValueText> list, Type? valueType = null, Type? sourceType = null)
         {
             valueType ??= typeof(int);
-            var serializedProduct = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            var deserializedProduct = JsonSerializer.Deserialize<List<JsonElement>>(serializedProduct, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            if (deserializedProduct == null) return [];
+            var json = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var elements = JsonSerializer.Deserialize<List<JsonElement>>(json, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            if (elements == null) return [];
             List<Models.ValueText> retValue = [];
 
-            foreach (var item in deserializedProduct)
+            foreach (var item in elements)
             {
                 var valueText = JsonSerializer.Deserialize<Models.ValueText>(item.GetRawText(), new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
                 if (valueText != null && valueText.Value?.GetType() == typeof(JsonElement))
