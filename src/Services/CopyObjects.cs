@@ -17,8 +17,7 @@ namespace CalbeNex.Services
         public static T Clone<T>(this T item) where T : class
         {
             var json = JsonSerializer.Serialize(item);
-            var copy = JsonSerializer.Deserialize<T>(json);
-            return copy;
+            return JsonSerializer.Deserialize<T>(json);
         }
 
         public static List<T> Clone<T>(this List<T> list)
