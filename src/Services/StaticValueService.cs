@@ -76,8 +76,6 @@ namespace CalbeNex.Services
 
         public async Task SetLogoutAsync()
         {
-            string token = AppConfigService.AuthConfig.AuthToken;
-
             // Only AuthToken is removed; UserAuthToken stays, but HasAuthAsync then returns false.
             await localStorage.RemoveItemAsync(AppConfigService.AuthConfig.AuthToken);
             Logout();
