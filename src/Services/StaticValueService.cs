@@ -93,9 +93,9 @@ namespace CalbeNex.Services
 
         public async Task<bool> HasAuthAsync()
         {
-            string token = AppConfigService.AuthConfig.AuthToken;
-            var isauth = await localStorage.GetItemAsync(token);
-            return isauth is not null;
+            string tokenName = AppConfigService.AuthConfig.AuthToken;
+            var storedToken = await localStorage.GetItemAsync(tokenName);
+            return storedToken is not null;
         }
 
     }
