@@ -143,8 +143,7 @@ public class HttpService
 
         try
         {
-            var Response = await http.GetStringAsync(Api + mparam)??"";
-            return Response;
+            return await http.GetStringAsync(Api + mparam)??"";
         }
         finally
         {
