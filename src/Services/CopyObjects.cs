@@ -16,45 +16,44 @@ namespace CalbeNex.Services
         /// </summary>
         public static T Clone<T>(this T item) where T : class
         {
-            var serializedProduct = JsonSerializer.Serialize(item);
-            var deserializedProduct = JsonSerializer.Deserialize<T>(serializedProduct);
-            return deserializedProduct;
+            var json = JsonSerializer.Serialize(item);
+            return JsonSerializer.Deserialize<T>(json);
         }
 
         public static List<T> Clone<T>(this List<T> list)
         {
             // Preserve keeps shared and cyclic references inside the list. Without it, a cycle
             // makes serialization throw.
-            var serializedProduct = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            var deserializedProduct = JsonSerializer.Deserialize<List<T>>(serializedProduct, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var json = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var copy = JsonSerializer.Deserialize<List<T>>(json, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
             // A JSON null result gives an empty list rather than null.
-            return deserializedProduct ?? [];
+            return copy ?? [];
         }
 
         public static List<Models.ValueText> CloneDataSource(this IEnumerable<Models.ValueText> list, Type? valueType = null, Type? sourceType = null)
         {
             valueType ??= typeof(int);
-            var serializedProduct = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            var deserializedProduct = JsonSerializer.Deserialize<List<JsonElement>>(serializedProduct, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-            if (deserializedProduct == null) return [];
+            var json = JsonSerializer.Serialize(list, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            var elements = JsonSerializer.Deserialize<List<JsonElement>>(json, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+            if (elements == null) return [];
             List<Models.ValueText> retValue = [];
 
-            foreach (var item in deserializedProduct)
+            foreach (var item in elements)
             {
-                var addcm = JsonSerializer.Deserialize<Models.ValueText>(item.GetRawText(), new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
-                if (addcm != null && addcm.Value?.GetType() == typeof(JsonElement))
+                var valueText = JsonSerializer.Deserialize<Models.ValueText>(item.GetRawText(), new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.Preserve });
+                if (valueText != null && valueText.Value?.GetType() == typeof(JsonElement))
                 {
                     // After the round trip an object-typed Value arrives as a JsonElement, so it
                     // is turned back into valueType, which is int when none is given.
-                    addcm.Value = JsonSerializer.Deserialize(addcm.Value.GetRawText(), valueType);
+                    valueText.Value = JsonSerializer.Deserialize(valueText.Value.GetRawText(), valueType);
                 }
-                if (sourceType != null && addcm.Data is not null)
+                if (sourceType != null && valueText.Data is not null)
                 {
                     // Data is converted only when a sourceType is supplied; otherwise it stays a
                     // JsonElement. An item without Data keeps null.
-                    addcm.Data = JsonSerializer.Deserialize(addcm.Data.GetRawText(), sourceType);
+                    valueText.Data = JsonSerializer.Deserialize(valueText.Data.GetRawText(), sourceType);
                 }
-                retValue.Add(addcm);
+                retValue.Add(valueText);
             }
             return retValue;
         }
@@ -72,11 +71,11 @@ namespace CalbeNex.Services
             var destProperties = dest.GetType().GetProperties();
             // Properties are paired by exact name. Source properties with no match in the
             // destination are ignored.
-            var List = destProperties.Join(sourceProperties,
+            var propertyPairs = destProperties.Join(sourceProperties,
                         p => p.Name,  // Destination properties
                         s => s.Name,  // Source properties
                         (p, s) => new { destProp = p, sourceProp = s });
-            foreach (var prop in List)
+            foreach (var prop in propertyPairs)
             {
                 if (prop.destProp.CanWrite)
                 {
@@ -217,11 +216,11 @@ namespace CalbeNex.Services
                 {
                     // Each node is re-parsed from its JSON text because a JsonNode that already
                     // has a parent cannot be added to a second object.
-                    var As2merge = item.Value == null ? null : JsonNode.Parse(item.Value.ToJsonString());
+                    var nodeCopy = item.Value == null ? null : JsonNode.Parse(item.Value.ToJsonString());
                     if (jsonObj.ContainsKey(item.Key))
-                        jsonObj[item.Key] = As2merge;
+                        jsonObj[item.Key] = nodeCopy;
                     else // add if not exist in jsonObj
-                        jsonObj.Add(item.Key, As2merge);
+                        jsonObj.Add(item.Key, nodeCopy);
                 }
                 // Set the resulting JSON object as the value of the destination property
                 destProp.SetValue(dest, JsonSerializer.Serialize(jsonObj));
