@@ -67,8 +67,8 @@ namespace CalbeNex.Grid
                 builder.AddContent(22, "-");
                 builder.AddContent(23, lastRecord);
                 builder.AddContent(24, " of ");
-                // The group pattern here has an uneven grouping, so large totals show separators
-                // after groups of three and then two digits.
+                // The pattern only asks for group separators; where they fall comes from the
+                // current culture (1,234,567 in most cultures).
                 builder.AddContent(25, totalRecord.ToString("#,##,##0"));
                 builder.CloseElement();
             }
