@@ -9,24 +9,18 @@ public enum ColumnDataType
 }
 
 /// <summary>
-/// Where a grid column's value lives. The Info members are the JSON columns of a model; Relation
-/// and Other are older names of TableField and Unknown.
+/// Where a grid column's value lives. The Info members are the JSON columns of a model.
 /// </summary>
 public enum ColumnType
 {
     Unknown, TableField, Custom, BusinessRule, Function,
-    RefIdInfo, RefDateInfo, PrimaryInfo, SecondaryInfo, ExtraInfo, OtherInfo, LogInfo,
-    Relation = TableField,
-    Other = Unknown
+    RefIdInfo, RefDateInfo, PrimaryInfo, SecondaryInfo, ExtraInfo, OtherInfo, LogInfo
 }
 
 /// <summary>
-/// A tree check box's state, under the tree view's names and the custom tree view's names.
+/// A tree check box's state.
 /// </summary>
 public enum CheckBoxState
 {
-    Unchecked, Checked, Indeterminate,
-    UnSelected = Unchecked,
-    Selected = Checked,
-    Intermediate = Indeterminate
+    Unchecked, Checked, Indeterminate
 }

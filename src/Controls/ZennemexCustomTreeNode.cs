@@ -164,13 +164,13 @@ namespace CalbeNex.Controls
 
                    switch (NodeItem?.CheckState)
                    {
-                       case CheckBoxState.Selected:
+                       case CheckBoxState.Checked:
                            await jsRuntime.InvokeVoidAsync("eval", ifStatement + "document.getElementById('" + Id + "').checked = true");
                            break;
-                       case CheckBoxState.UnSelected:
+                       case CheckBoxState.Unchecked:
                            await jsRuntime.InvokeVoidAsync("eval", ifStatement + "document.getElementById('" + Id + "').checked = false");
                            break;
-                       case CheckBoxState.Intermediate:
+                       case CheckBoxState.Indeterminate:
                            await jsRuntime.InvokeVoidAsync("eval", ifStatement + "document.getElementById('" + Id + "').indeterminate = true");
                            break;
                        default:
@@ -190,7 +190,7 @@ namespace CalbeNex.Controls
 
                 OnCheckChange.InvokeAsync(NodeItem.CheckState);
 
-                if (NodeItem.Children.Count > 0 && NodeItem.CheckState != CheckBoxState.Intermediate)
+                if (NodeItem.Children.Count > 0 && NodeItem.CheckState != CheckBoxState.Indeterminate)
                 {
                     SetChildrenCheckChange(NodeItem.Children);
                 }
@@ -221,11 +221,11 @@ namespace CalbeNex.Controls
         {
             if (v)
             {
-                return CheckBoxState.Selected;
+                return CheckBoxState.Checked;
             }
             else
             {
-                return CheckBoxState.UnSelected;
+                return CheckBoxState.Unchecked;
             }
 
         }
@@ -234,23 +234,23 @@ namespace CalbeNex.Controls
         {
             if (NodeItem is not null)
             {
-                var chk = NodeItem.Children.Find(x => x.CheckState == CheckBoxState.Selected || x.CheckState == CheckBoxState.Intermediate);
-                var unchk = NodeItem.Children.Find(x => x.CheckState == CheckBoxState.UnSelected);
+                var chk = NodeItem.Children.Find(x => x.CheckState == CheckBoxState.Checked || x.CheckState == CheckBoxState.Indeterminate);
+                var unchk = NodeItem.Children.Find(x => x.CheckState == CheckBoxState.Unchecked);
 
                 if (unchk != null && chk != null)
                 {
-                    NodeItem.CheckState = CheckBoxState.Intermediate;
+                    NodeItem.CheckState = CheckBoxState.Indeterminate;
                 }
                 else
                 {
                     if (unchk == null)
                     {
-                        NodeItem.CheckState = CheckBoxState.Selected;
+                        NodeItem.CheckState = CheckBoxState.Checked;
                     }
 
                     if (chk == null)
                     {
-                        NodeItem.CheckState = CheckBoxState.UnSelected;
+                        NodeItem.CheckState = CheckBoxState.Unchecked;
                     }
                 }
             }

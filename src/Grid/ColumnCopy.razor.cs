@@ -67,7 +67,7 @@ namespace CalbeNex.Grid
             get
             {
                 string s = "";
-                if (PropertyInfo != null && PropertyInfo.ColumnType != ColumnType.Relation && PropertyInfo.ColumnType != ColumnType.Other)
+                if (PropertyInfo != null && PropertyInfo.ColumnType != ColumnType.TableField && PropertyInfo.ColumnType != ColumnType.Unknown)
                 {
                     s = PropertyInfo.ColumnDataType == ColumnDataType.Bool ? PropertyInfo.ColumnType + " -> '$." + Property + "'" : PropertyInfo.ColumnType + " ->> '$." + Property + "'";
                 }
@@ -250,7 +250,7 @@ namespace CalbeNex.Grid
                         case ColumnDataType.Bool:
                             if (bool.TryParse(filterWord.Trim(), out bool bv))
                             {
-                                if (PropertyInfo.ColumnType == ColumnType.Relation) {s = actualPropertyName + " = " + (bv ? "1" : "0");} else {s = actualPropertyName + " = " + (bv ? "true" : "false");}
+                                if (PropertyInfo.ColumnType == ColumnType.TableField) {s = actualPropertyName + " = " + (bv ? "1" : "0");} else {s = actualPropertyName + " = " + (bv ? "true" : "false");}
                             }
                             break;
 
@@ -298,7 +298,7 @@ namespace CalbeNex.Grid
                             string likeWord = filterWord.ToLower().Trim();
                             if (ZennemexDatabaseEngine.DataBaseType == ZennemexNetShared.Services.enumDataBaseType.MySql) { likeWord = likeWord.Replace("\\", "\\\\"); }
                             likeWord = likeWord.Replace("'", "''");
-                            if (PropertyInfo?.ColumnType != ColumnType.Relation && ZennemexDatabaseEngine.DataBaseType == ZennemexNetShared.Services.enumDataBaseType.MySql)
+                            if (PropertyInfo?.ColumnType != ColumnType.TableField && ZennemexDatabaseEngine.DataBaseType == ZennemexNetShared.Services.enumDataBaseType.MySql)
                             {
                                 s = actualPropertyName + " like '%" + likeWord + "%' COLLATE utf8mb4_0900_ai_ci";
                             }

@@ -175,7 +175,7 @@ namespace CalbeNex.Services
             // rewritten even when no source property targets it.
             foreach (ColumnType column in Enum.GetValues(typeof(ColumnType)))
             {
-                jsonMap.TryAdd(column, new JsonObject());
+                jsonMap.Add(column, new JsonObject());
             }
 
             foreach (PropertyInfo srcProp in sourceProperties)

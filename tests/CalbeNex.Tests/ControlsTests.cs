@@ -245,8 +245,8 @@ public class ControlsTests : BunitContext
         Assert.Contains("node-selected", node("B").ClassName);
 
         cut.Find("#" + cut.FindAll("label").Single(x => x.TextContent == "b1").GetAttribute("for")).Change(true);
-        Assert.Equal(CheckBoxState.Selected, b.CheckState);
-        Assert.Equal(CheckBoxState.Intermediate, m.Tree.CheckState);
+        Assert.Equal(CheckBoxState.Checked, b.CheckState);
+        Assert.Equal(CheckBoxState.Indeterminate, m.Tree.CheckState);
     }
 
     [Fact]
